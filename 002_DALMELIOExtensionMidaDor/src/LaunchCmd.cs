@@ -15,7 +15,6 @@ using DALMELIO.Core.Security;
 using System.Diagnostics;
 using System.Reflection;
 using DALMELIO.Core.GEB7ServiceManager;
-using DALMELIO.Core.SQLite;
 
 namespace DALMELIO.Extension.MidaDor
 {
