@@ -1,16 +1,15 @@
 using DALMELIO.Core.Command;
 using DALMELIO.Core.Commanding;
 using DALMELIO.Core.Controls;
-using DALMELIO.Core.Controls.WPFFileBrowser;
 using DALMELIO.Core.Documents;
 using DALMELIO.Core.Util;
 using DALMELIO.Core.ViewModels;
-using DALMELIO.Extension.MidaDor.UI;
 using DALMELIO.Extension.MidaDor.WorkPad;
 using DALMELIO.Template;
 using System;
 using System.IO;
 using DALMELIO.Core;
+using MessageBox = DALMELIO.Core.Controls.MessageBox;
 namespace DALMELIO.Extension.MidaDor
 {
     public class CheckBQItem : BusinessCommand

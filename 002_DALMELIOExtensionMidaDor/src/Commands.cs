@@ -3,7 +3,6 @@ using DALMELIO.Core.Commanding;
 using DALMELIO.Core.Controls;
 using DALMELIO.Core.Util;
 using DALMELIO.Core.ViewModels;
-using DALMELIO.Extension.MidaDor.UI;
 using DALMELIO.Extension.MidaDor.WorkPad;
 using System;
 using System.Collections.Generic;
@@ -12,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml;
 using DALMELIO.Extension.MidaDor.Util;
+using MessageBox = DALMELIO.Core.Controls.MessageBox;
 namespace DALMELIO.Extension.MidaDor
 {
     public class Commands
@@ -68,7 +68,7 @@ namespace DALMELIO.Extension.MidaDor
                          string Url = string.Empty;
                          string ClassName = string.Empty;
                          DataModel dm = null;
-                         if (GEB7ServiceManager.SlnService.SlnType == SlnEnum.投标)
+                         if (GEB7ServiceManager.SlnService.SlnType == SlnEnum.投标文件制作)
                          {
                              dm = new DataModel("投标基本信息/投标人基本信息");
                          }

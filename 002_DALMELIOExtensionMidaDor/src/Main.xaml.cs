@@ -1,4 +1,3 @@
-using GGFWSign;
 using System.Windows.Controls;
 using static DALMELIO.Extension.MidaDor.SelectCA;
 
@@ -19,12 +18,20 @@ namespace DALMELIO.Extension.MidaDor
             // With no method given, the default CA method 瑞证通 is used.
             Model = new PdfModel(CA方式类型.瑞证通);
             this.DataContext = Model;
+            hostView.Child = Model.View;
+            hostViewUnify.Child = Model.ViewUnify;
+            hostViewWebPDF.Child = Model.ViewWebPDF;
+            hostWebPDF2018.Child = Model.WebPDF2018;
         }
         public Main(CA方式类型 catype)
         {
             InitializeComponent();
             Model = new PdfModel(catype);
             this.DataContext = Model;
+            hostView.Child = Model.View;
+            hostViewUnify.Child = Model.ViewUnify;
+            hostViewWebPDF.Child = Model.ViewWebPDF;
+            hostWebPDF2018.Child = Model.WebPDF2018;
         }
     }
 }

@@ -16,8 +16,8 @@ namespace DALMELIO.Extension.MidaDor
             get { return _view; }
             set { SetProperty(ref _view, value); }
         }
-        CamViewerUnify _viewUnify;
-        public CamViewerUnify ViewUnify
+        CamViewer _viewUnify;
+        public CamViewer ViewUnify
         {
             get { return _viewUnify; }
             set { SetProperty(ref _viewUnify, value); }
@@ -73,7 +73,7 @@ namespace DALMELIO.Extension.MidaDor
                     IsViewVisibility = true;
                     break;
                 case SelectCA.CA方式类型.省企业统一CA:
-                    _viewUnify = new CamViewerUnify();
+                    _viewUnify = new CamViewer();
                     IsViewUnifyVisibility = true;
                     break;
                 case SelectCA.CA方式类型.手机移动证书:

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using DALMELIO.Core;
 using DALMELIO.Core.ViewModels;
-using DALMELIO.Extension.MidaDor.Service;
 using DALMELIO.Core.GEB7ServiceManager;
 
 namespace DALMELIO.Extension.MidaDor

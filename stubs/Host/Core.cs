@@ -130,7 +130,7 @@ namespace DALMELIO.Core.Controls.MessageBox
         public static void ShowWarningInfo(string msg) => Console.WriteLine("[警告] " + msg);
         public static void Warning(string msg) => ShowWarningInfo(msg);
 
-        public static void Question(string msg, Action yes, Action no)
+        public static void Question(string msg, Action yes, Action no = null)
         {
             Console.WriteLine("[询问] " + msg + " (y/N)");
             string answer = Console.In.ReadLine();

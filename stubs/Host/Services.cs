@@ -12,6 +12,7 @@ using System.Web.Services.Description;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml;
+using DALMELIO.Core.Documents;
 using DALMELIO.Core.ViewModels;
 using Microsoft.CSharp;
 using Microsoft.Data.Sqlite;
@@ -89,7 +90,36 @@ namespace DALMELIO.Core.Documents
     {
         IDocumentHandler CreateHandler();
     }
+}
 
+namespace DALMELIO.Core.Security
+{
+    public interface ISecurityHandler
+    {
+        bool Execute(ref string msg);
+        bool Decrypt(string inEncFile, string outZipFile, string caInfoXMLFile, ref string message);
+        string GetCAName(string issuer, string keyUsage);
+        string GetCertExtensionByOid();
+        bool VerifySign(string file, string key);
+        bool VerifySign(string verifyFile, string caInfoXMLFile, ref string message);
+    }
+
+    public interface ISecurityHandleProvider
+    {
+        ISecurityHandler CreateHandler(XmlNode config, BaseDataModel model, string dir);
+        ISecurityHandler CreateHandler();
+    }
+
+    public static class SecurityHelper
+    {
+        public static ISecurityHandleProvider Provider { get; private set; }
+
+        public static void SetProvider(ISecurityHandleProvider provider) => Provider = provider;
+    }
+}
+
+namespace DALMELIO.Core.Util
+{
     /// <summary>Document providers per type, and the documents opened through them.</summary>
     public static class DocumentHelper
     {
@@ -130,36 +160,7 @@ namespace DALMELIO.Core.Documents
             }
         }
     }
-}
 
-namespace DALMELIO.Core.Security
-{
-    public interface ISecurityHandler
-    {
-        bool Execute(ref string msg);
-        bool Decrypt(string inEncFile, string outZipFile, string caInfoXMLFile, ref string message);
-        string GetCAName(string issuer, string keyUsage);
-        string GetCertExtensionByOid();
-        bool VerifySign(string file, string key);
-        bool VerifySign(string verifyFile, string caInfoXMLFile, ref string message);
-    }
-
-    public interface ISecurityHandleProvider
-    {
-        ISecurityHandler CreateHandler(XmlNode config, BaseDataModel model, string dir);
-        ISecurityHandler CreateHandler();
-    }
-
-    public static class SecurityHelper
-    {
-        public static ISecurityHandleProvider Provider { get; private set; }
-
-        public static void SetProvider(ISecurityHandleProvider provider) => Provider = provider;
-    }
-}
-
-namespace DALMELIO.Core.Util
-{
     public static class FileHelper
     {
         /// <summary>The file's MD5 as lower-case hex, or as Base64.</summary>

@@ -408,7 +408,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                 }
                 else if (_vendor == SelectCA.CA方式类型.省企业统一CA.ToString())
                 {
-                    inlinePassword = CryptoHelper_MidaDorSQYTYCA.DecryptDatabyCert(inlinePassword, ref message);
+                    inlinePassword = CryptoHelper_MidaDorSQYTYCA.DecryptDatabyCert(signCert, ref message);
                     if (inlinePassword == "")
                     {
                         message = "证书解密失败！" + Environment.NewLine + "请确认。" + Environment.NewLine + message;
@@ -418,7 +418,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                 else if (_vendor.Contains("融合_"))
                 {
                     CryptoHelper_MidaDorRH.IntServer(_vendor.Replace("融合_", ""));
-                    inlinePassword = CryptoHelper_MidaDorRH.DecryptDatabyCert(inlinePassword, ref message);
+                    inlinePassword = CryptoHelper_MidaDorRH.DecryptDatabyCert(signCert, ref message);
                     if (inlinePassword == "")
                     {
                         message = "证书解密失败！" + Environment.NewLine + "请确认。" + Environment.NewLine + message;
@@ -480,7 +480,7 @@ namespace DALMELIO.Extension.MidaDor.Command
             {
                 cAName = CryptoHelper_Telphone.GetCAName();
             }
-            else if (cAType == SelectCA.CA方式类型.福建)
+            else if (cAType == SelectCA.CA方式类型.瑞证通)
             {
                 cAName = CryptoHelper_FJCA.GetCAName(issuer, keyUsage);
             }

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
 using DALMELIO.Core;
-using DALMELIO.Core.PlugIn;
 using DALMELIO.Core.Controls;
 
 using DALMELIO.Extension.MidaDor.Util;

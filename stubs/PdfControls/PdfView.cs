@@ -1,0 +1,47 @@
+// Part of the stand-ins for the PDF reader controls (AxCamView.AxCamViewOCX, AxiStylePDF.AxSPApplication):
+// what they share as plain WinForms controls (no ActiveX here): the saved OcxState, design-time
+// init, and a page view that shows the open file, its page and its seals.
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
+namespace PdfControls
+{
+    public abstract class PdfView : Control, ISupportInitialize
+    {
+        internal PdfFile Document;
+        internal bool ShowSeals = true;
+
+        /// <summary>The persisted control state from the form's resources; null = defaults.</summary>
+        public AxHost.State OcxState { get; set; }
+
+        public void BeginInit() { }
+        public void EndInit() { }
+
+        protected PdfView()
+        {
+            SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
+            BackColor = Color.Gray;
+        }
+
+        protected virtual bool Showing => true;
+
+        internal void GoTo(int index)
+        {
+            Document.CurrentPage = index;
+            Invalidate();
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (!Showing || Document == null) return;
+            var page = new Rectangle(ClientSize.Width / 2 - 150, 10, 300, 420);
+            e.Graphics.FillRectangle(Brushes.White, page);
+            var text = Path.GetFileName(Document.FilePath) + "\n第 " + (Document.CurrentPage + 1) + " / " + Document.PageCount +
+                       " 页" + (ShowSeals ? "\n印章: " + Document.SealCount : "") + (Document.Modified ? "\n(未保存)" : "");
+            e.Graphics.DrawString(text, Font, Brushes.Black, page);
+        }
+    }
+}
