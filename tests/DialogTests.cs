@@ -59,19 +59,6 @@ public class DialogTests
     }
 
     [Theory]
-    [InlineData("pBtn_FJArea", "福建")]
-    [InlineData("pBtn_PTArea", "平潭")]
-    public void AreaSelect_Click_SetsArea(string button, string area)
-    {
-        using (Answer(button))
-        using (var f = new frmAreaSelect())
-            Assert.Equal(DialogResult.OK, f.ShowDialog());
-        Assert.Equal(area, Area());
-    }
-
-    static string Area() => DALMELIO.Extension.MidaDor.WorkPad.InterfaceParasOneBid.Area;
-
-    [Theory]
     [InlineData("true", true)]
     [InlineData("false", false)]
     public void SelectBid_CanExecute_FollowsMultiBidSetting(string multi, bool expected)

@@ -146,5 +146,40 @@ namespace DALMELIO.Tests
             SlnService.CurrentSln = new Sln(null);
             Assert.Equal(SelectCA.CA方式类型.瑞证通, SelectCA.CAType);
         }
+
+        static bool CheckBQ(string answer, Action<string> change, params object[] args)
+        {
+            string dir = TestSln.Open();
+            change?.Invoke(Path.Combine(dir, "清单"));
+            Console.SetIn(new StringReader(answer));
+            return new CheckBQItem().Excute(args.Length == 0 ? args : new object[] { Path.Combine(dir, "清单", "投标清单.xml") });
+        }
+
+        static string Tampered => new DataModel("标书生成/接口信息").GetValue("清单是否被篡改");
+
+        [Fact]
+        public void CheckBQAcceptsAnUntamperedBill()
+        {
+            Assert.True(CheckBQ("", null, "bill"));
+            Assert.Equal("false", Tampered);
+        }
+
+        [Theory]
+        [InlineData("y", true)]
+        [InlineData("", false)]
+        public void CheckBQAsksAboutATamperedBill(string answer, bool expected)
+        {
+            Assert.Equal(expected, CheckBQ(answer, d => File.AppendAllText(Path.Combine(d, "投标清单.xml"), " "), "bill"));
+            Assert.Equal(expected ? "true" : "", Tampered);
+        }
+
+        [Fact]
+        public void CheckBQRefusesAMissingOrUnreadableSignatureAndNoArgument()
+        {
+            Assert.False(CheckBQ("y", d => File.Delete(Path.Combine(d, "工程量清单", "密文请勿动.txt")), "bill"));
+            Assert.False(CheckBQ("y", d => File.WriteAllText(Path.Combine(d, "工程量清单", "密文请勿动.txt"), "不是签名"), "bill"));
+            Assert.Equal("", Tampered);
+            Assert.False(CheckBQ("y", null));
+        }
     }
 }

@@ -123,24 +123,13 @@ namespace DALMELIO.Tests
             Assert.False(Verify(ca, file, caInfo));
         }
 
-        /// <summary>
-        /// Through the handler where it passes the signature on; its 省企业统一CA and 便利签 branches pass the MD5 in place
-        /// of the signature, so those are checked with the signature through the helpers the branches call.
-        /// </summary>
+        /// <summary>Through the handler; its two-argument overload reaches the 瑞证通 path only while 签名证书内容 is set.</summary>
         bool Verify(string ca, string file, string caInfo)
         {
-            string msg = "", sign = model.GetValue("数字签名");
-            switch (ca)
-            {
-                case "省企业统一CA":
-                    return CryptoHelper_MidaDorSQYTYCA.VerifySign(file, sign, ref msg);
-                case "便利签":
-                    CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
-                    return CryptoHelper_MidaDorRH.VerifySign(file, sign);
-                default:
-                    var handler = new SecurityHandler();
-                    return handler.VerifySign(file, caInfo, ref msg) & handler.VerifySign(file, sign);
-            }
+            string msg = "";
+            var handler = new SecurityHandler();
+            bool verified = handler.VerifySign(file, caInfo, ref msg);
+            return ca == "瑞证通" || ca == "手机移动证书" ? verified & handler.VerifySign(file, model.GetValue("数字签名")) : verified;
         }
 
         [Theory, MemberData(nameof(CAs))]

@@ -138,7 +138,8 @@ namespace CAClient
 
         private static void Create(string file)
         {
-            using (var rsa = new RSACryptoServiceProvider(2048))
+            // 1024 bits: Mono takes seconds to make a 2048-bit key, longer than the plug-in waits for get_ca_info.
+            using (var rsa = new RSACryptoServiceProvider(1024))
             {
                 byte[] hash;
                 using (var sha = SHA1.Create()) hash = sha.ComputeHash(rsa.ExportParameters(false).Modulus);

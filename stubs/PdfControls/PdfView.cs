@@ -33,11 +33,25 @@ namespace PdfControls
             Invalidate();
         }
 
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            base.OnLayout(e);
+            Invalidate();
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
             if (!Showing || Document == null) return;
-            var page = new Rectangle(ClientSize.Width / 2 - 150, 10, 300, 420);
+            var area = ClientRectangle;
+            foreach (Control c in Controls)
+            {
+                if (!c.Visible) continue;
+                if (c.Dock == DockStyle.Top) { area.Y += c.Height; area.Height -= c.Height; }
+                else if (c.Dock == DockStyle.Bottom) area.Height -= c.Height;
+                else if (c.Dock == DockStyle.Left) { area.X += c.Width; area.Width -= c.Width; }
+            }
+            var page = new Rectangle(area.X + area.Width / 2 - 150, area.Y + 10, 300, 420);
             e.Graphics.FillRectangle(Brushes.White, page);
             var text = Path.GetFileName(Document.FilePath) + "\n第 " + (Document.CurrentPage + 1) + " / " + Document.PageCount +
                        " 页" + (ShowSeals ? "\n印章: " + Document.SealCount : "") + (Document.Modified ? "\n(未保存)" : "");

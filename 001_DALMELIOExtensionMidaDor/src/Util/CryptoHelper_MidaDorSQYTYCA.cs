@@ -61,12 +61,12 @@ namespace DALMELIO.Extension.MidaDor.Util
         /// <summary>
         /// 校验文件签名，失败原因写入msg
         /// </summary>
-        public static bool VerifySign(string file, string md5, ref string msg)
+        public static bool VerifySign(string file, string sign, ref string msg)
         {
             try
             {
                 CryptoHelper_MidaDorRH.locate = Locate;
-                if (CryptoHelper_MidaDorRH.VerifySign(file, md5))
+                if (CryptoHelper_MidaDorRH.VerifySign(file, sign))
                 {
                     return true;
                 }

@@ -645,12 +645,12 @@ namespace DALMELIO.Extension.MidaDor.Command
                 }
                 else if (_vendor == SelectCA.CA方式类型.省企业统一CA.ToString())
                 {
-                    return CryptoHelper_MidaDorSQYTYCA.VerifySign(verifyFile, md5, ref message);
+                    return CryptoHelper_MidaDorSQYTYCA.VerifySign(verifyFile, signCert, ref message);
                 }
                 else if (_vendor.Contains("融合_"))
                 {
                     CryptoHelper_MidaDorRH.IntServer(_vendor.Replace("融合_", ""));
-                    return CryptoHelper_MidaDorRH.VerifySign(verifyFile, md5);
+                    return CryptoHelper_MidaDorRH.VerifySign(verifyFile, signCert);
                 }
                 return true;
             }
