@@ -9,6 +9,7 @@ exe=${1:-$(ls -t "$here"/CAClient/bin/*/net48/CAClient.exe 2>/dev/null | head -1
 [ -f "$exe" ] || { echo "CAClient.exe not found: build stubs/CAClient first or pass its path" >&2; exit 1; }
 exe=$(cd "$(dirname "$exe")" && pwd)/$(basename "$exe")
 root=${MONO_REGISTRY_PATH:-/etc/mono/registry}/ClassesRoot
+mkdir -p "$root" 2>/dev/null && [ -w "$root" ] || { echo "cannot write $root: run as root, or set MONO_REGISTRY_PATH for this and every run" >&2; exit 1; }
 
 esc() { sed -e 's/&/\&amp;/g' -e 's/</\&lt;/g' -e 's/>/\&gt;/g' -e 's/"/\&quot;/g' <<<"$1"; }
 # key 'A\B' 'name=value'... : Mono keeps a key as a lower-case folder holding values.xml

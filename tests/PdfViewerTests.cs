@@ -30,8 +30,8 @@ namespace DALMELIO.Tests
         static ToolStripItem Tool(Control viewer, string text) =>
             viewer.Controls.Find("axSPApplication1", true)[0].Controls.OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Text == text);
 
-        /// <summary>Runs act, confirming (OK) every modal window it opens; gives their titles.</summary>
-        static List<string> Answering(Action act)
+        /// <summary>Runs act, answering every modal window it opens with result; gives their titles.</summary>
+        static List<string> Answering(Action act, DialogResult result = DialogResult.OK)
         {
             var titles = new List<string>();
             EventHandler idle = (s, e) =>
@@ -39,7 +39,7 @@ namespace DALMELIO.Tests
                 var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
                 if (form == null) return;
                 titles.Add(form.Text);
-                form.DialogResult = DialogResult.OK;
+                form.DialogResult = result;
             };
             Application.Idle += idle;
             try { act(); }
@@ -66,6 +66,9 @@ namespace DALMELIO.Tests
                 Assert.True(viewer.GoTo(new Outline { page = 2 }));
                 Assert.True(viewer.Save());
                 Assert.True(viewer.ReLoad());
+                var printed = true;
+                Assert.Equal(new[] { "选择打印机" }, Answering(() => printed = viewer.Print(), DialogResult.Cancel));
+                Assert.False(printed);
                 Assert.Equal(0, viewer.GetSealCount());
                 Assert.True(viewer.Close());
                 Assert.False(viewer.GoToPage(0));

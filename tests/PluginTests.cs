@@ -53,7 +53,6 @@ namespace DALMELIO.Tests
             Assert.Equal("50000", Attr(doc, "示范文本/投标/资格审查/项目负责人变更违约金"));
             Assert.Equal("False", Attr(doc, "示范文本/投标/资格审查/Nodes/Node/Node[@Name='类似项目业绩']", "IsVisible"));
             Assert.Equal("true", Attr(doc, "示范文本/投标/商务标/Nodes/Node/Node[@Name='投标函']", "IsVisible"));
-            CATypeClass.选择的CA方式 = SelectCA.CA方式类型.瑞证通;
         }
 
         [Fact]
@@ -82,10 +81,11 @@ namespace DALMELIO.Tests
         {
             string dir = TestSln.Open();
             File.Delete(Path.Combine(dir, "招标书", "GEFile", "Data.xml"));
+            CATypeClass.选择的CA方式 = SelectCA.CA方式类型.省企业统一CA;
             new LaunchCmd().Run();
             SlnService.SaveSln();
             new CloseCmd().Run();
-            Assert.Equal("瑞证通", Attr(SavedData(dir), "投标基本信息/投标人基本信息/CA类型"));
+            Assert.Equal("省企业统一CA", Attr(SavedData(dir), "投标基本信息/投标人基本信息/CA类型"));
         }
 
         [Fact]

@@ -18,12 +18,12 @@ namespace DALMELIO.Tests
     {
         static readonly string Temp = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), "DALMELIO");
 
-        static DataModel Open(bool keyInserted, string answers)
+        static DataModel Open(string answers)
         {
             TestSln.Open();
             Directory.CreateDirectory(Temp);
             new DataModel("投标基本信息/投标人基本信息").SetValue("CA类型", "多CA客户端");
-            Environment.SetEnvironmentVariable("DALMELIO_UCA_KEY", keyInserted ? Path.Combine(SlnService.CurrentSln.WordDir, "key.json") : null);
+            Environment.SetEnvironmentVariable("DALMELIO_UCA_KEY", Path.Combine(SlnService.CurrentSln.WordDir, "key.json"));
             Console.SetIn(new StringReader(answers));
             return new DataModel("标书生成/接口信息");
         }
@@ -36,53 +36,42 @@ namespace DALMELIO.Tests
             return new SecurityHandler(config, model, SlnService.CurrentSln.WordDir).Execute(ref msg);
         }
 
+        // The vendor step (CA厂商 → CryptoHelper.GetCAName, the client's get_ca_info) is followed through the code
+        // only: its answer handler names WPF's MessageBox, which Mono can't load.
         [Fact]
-        public void VendorThenEnvelopeOfTheKeyThroughTheClient()
+        public void EnvelopeOfTheKeyThroughTheStoredVendorsClient()
         {
-            var model = Open(true, "y\ny\n");
-            string msg = "";
-            Assert.True(Run(model, "CA厂商", ref msg), msg);
-            Assert.Equal("szonejjm", model.GetValue("CA厂商结果"));
-            Assert.Matches("^[0-9A-F]{16}$", model.GetValue("统一CA客户端证书序列号"));
-            Assert.Matches("^91350100[0-9A-Z]{10}$", model.GetValue("统一CA客户端社会信用代码"));
-
+            var model = Open("y\n");
+            model.SetValue("统一CA客户端CA厂商", "szonejjm");
             model.SetValue("加密密钥", "RC4-密钥-0123");
+            string msg = "";
             Assert.True(Run(model, "公钥加密", ref msg), msg);
             Assert.Equal("EncryptData.txt", model.GetValue("公钥加密结果"));
             string envelope = Path.Combine(SlnService.CurrentSln.WordDir, "标书", "EncryptData.txt");
             Assert.DoesNotContain("RC4", File.ReadAllText(envelope));
             var info = JObject.Parse(File.ReadAllText(Path.Combine(SlnService.CurrentSln.WordDir, "out_param_file.txt")));
-            Assert.Equal(model.GetValue("统一CA客户端证书序列号"), (string)info["no"]);
+            Assert.Equal("szonejjm", (string)info["ca_agreement"]);
 
             // What Decrypt asks of the client (it is not run here: it waits on WPF's MessageBox).
-            Assert.Equal("RC4-密钥-0123", Unenvelope(envelope));
+            Assert.Equal("RC4-密钥-0123", Unenvelope("szonejjm", envelope));
         }
 
         [Fact]
         public void DecliningTheEncryptionQuestionCancels()
         {
-            var model = Open(true, "n\n");
+            var model = Open("n\n");
             model.SetValue("加密密钥", "abc");
             string msg = "";
             Assert.False(Run(model, "公钥加密", ref msg));
             Assert.Equal("用户已取消文件加密", msg);
         }
 
-        [Fact]
-        public void WithoutAKeyTheClientAnswersNothingAndTheVendorStepFails()
-        {
-            var model = Open(false, "y\n");
-            string msg = "";
-            Assert.False(Run(model, "CA厂商", ref msg));
-            Assert.Equal("", model.GetValue("统一CA客户端证书序列号"));
-        }
-
-        static string Unenvelope(string file)
+        static string Unenvelope(string protocol, string file)
         {
             File.WriteAllText(Path.Combine(Temp, "in_param_file.txt"), "{\"operation\":\"unenvelope_file\"}");
             var request = new JObject { ["in_param_file"] = Path.Combine(Temp, "in_param_file.txt"), ["in_file"] = file, ["out_file"] = Path.Combine(Temp, "out_file.txt"), ["out_param_file"] = Path.Combine(Temp, "out_param_file.txt") };
-            string command = (string)Registry.ClassesRoot.OpenSubKey(@"FJGGFWSIGNUU\shell\open\command").GetValue("");
-            using (var client = Process.Start(new ProcessStartInfo(command.Split('"')[1], "FJGGFWSIGNUU://" + Convert.ToBase64String(Encoding.Default.GetBytes(request.ToString())) + "/") { UseShellExecute = false }))
+            string command = (string)Registry.ClassesRoot.OpenSubKey(protocol + @"\shell\open\command").GetValue("");
+            using (var client = Process.Start(new ProcessStartInfo(command.Split('"')[1], protocol + "://" + Convert.ToBase64String(Encoding.Default.GetBytes(request.ToString())) + "/") { UseShellExecute = false }))
                 client.WaitForExit();
             return File.ReadAllText(Path.Combine(Temp, "out_file.txt"));
         }

@@ -16,8 +16,8 @@ namespace AxCamView
         public AxCamViewOCX()
         {
             bookmarks.SelectedIndexChanged += (s, e) => { if (bookmarks.SelectedIndex >= 0) gotoPage(bookmarks.SelectedIndex); };
-            toolbar.Items.Add("上一页", null, (s, e) => gotoPage(Document.CurrentPage - 1));
-            toolbar.Items.Add("下一页", null, (s, e) => gotoPage(Document.CurrentPage + 1));
+            toolbar.Items.Add("上一页", null, (s, e) => Step(-1));
+            toolbar.Items.Add("下一页", null, (s, e) => Step(1));
             Controls.Add(bookmarks);
             Controls.Add(toolbar);
         }
@@ -58,12 +58,7 @@ namespace AxCamView
 
         public void showOrHideBookMark() => bShowBookMark = !bShowBookMark;
 
-        /// <summary>Goes to the 0-based page; out of range throws.</summary>
-        public void gotoPage(int page)
-        {
-            if (Document == null) throw new InvalidOperationException("没有打开的文件");
-            GoTo(page);
-        }
+        public void gotoPage(int page) => GoTo(page);
 
         /// <summary>Re-reads the open file from disk, then redraws.</summary>
         public override void Refresh()

@@ -87,7 +87,7 @@ namespace DigitalSignatureAddinLib
 
         public int SignatureCount() => app.Document?.SealCount ?? 0;
 
-        public bool HasHardKey() => SealKey.Inserted() != null;
+        public bool HasHardKey() => SealKey.User(new RS_CertSafeLib.RS_CertSafeClass()) != null;
 
         public void KGLogoutByiWebAuth() => login = null;
 

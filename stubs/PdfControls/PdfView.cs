@@ -1,6 +1,7 @@
 // Part of the stand-ins for the PDF reader controls (AxCamView.AxCamViewOCX, AxiStylePDF.AxSPApplication):
 // what they share as plain WinForms controls (no ActiveX here): the saved OcxState, design-time
 // init, and a page view that shows the open file, its page and its seals.
+using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
@@ -27,10 +28,18 @@ namespace PdfControls
 
         protected virtual bool Showing => true;
 
+        /// <summary>Goes to the 0-based page; out of range throws.</summary>
         internal void GoTo(int index)
         {
-            Document.CurrentPage = index;
+            (Document ?? throw new InvalidOperationException("没有打开的文件")).CurrentPage = index;
             Invalidate();
+        }
+
+        /// <summary>The previous/next page buttons: no move past the ends.</summary>
+        internal void Step(int delta)
+        {
+            if (Document != null && Document.CurrentPage + delta >= 0 && Document.CurrentPage + delta < Document.PageCount)
+                GoTo(Document.CurrentPage + delta);
         }
 
         protected override void OnLayout(LayoutEventArgs e)

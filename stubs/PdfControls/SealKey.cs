@@ -25,14 +25,19 @@ namespace PdfControls
             Serial = (string)Data(safe.RS_GetCertInfo(cert, "2"))["info"];
         }
 
+        /// <summary>Holder and container of the key the library sees; null when none.</summary>
+        public static string[] User(RS_CertSafeClass safe)
+        {
+            var answer = JObject.Parse(safe.RS_GetUserList());
+            return (string)answer["code"] == "0000" ? ((string)answer["data"]["userlist"]).Split(new[] { "||" }, StringSplitOptions.None) : null;
+        }
+
         /// <summary>The inserted key, logged in; null when the library sees no key.</summary>
         public static SealKey Inserted()
         {
             var safe = new RS_CertSafeClass();
-            var answer = JObject.Parse(safe.RS_GetUserList());
-            if ((string)answer["code"] != "0000") return null;
-            var user = ((string)answer["data"]["userlist"]).Split(new[] { "||" }, StringSplitOptions.None);
-            return new SealKey(safe, user[0], user[1]);
+            var user = User(safe);
+            return user == null ? null : new SealKey(safe, user[0], user[1]);
         }
 
         /// <summary>The key's signature over the SHA-256 of the data.</summary>

@@ -111,9 +111,13 @@ namespace AxiStylePDF
             Options = new iStylePDF.SPOptions(navBar);
             Toolbar.Items.Add("保存文档", null, (s, e) => Documents.ActiveDocument?.Save(Document.FilePath));
             Toolbar.Items.Add("关闭文档", null, (s, e) => Documents.CloseAll(true));
-            Toolbar.Items.Add("打印", null, (s, e) => Document?.Print(null, null, true));
-            navBar.Items.Add("上一页", null, (s, e) => GoTo(Document.CurrentPage - 1));
-            navBar.Items.Add("下一页", null, (s, e) => GoTo(Document.CurrentPage + 1));
+            Toolbar.Items.Add("打印", null, (s, e) =>
+            {
+                try { Document?.Print(null, null, true); }
+                catch (Exception ex) { MessageBox.Show(ex.Message, "打印"); }
+            });
+            navBar.Items.Add("上一页", null, (s, e) => Step(-1));
+            navBar.Items.Add("下一页", null, (s, e) => Step(1));
             Controls.Add(navBar);
             Controls.Add(Toolbar);
             COMAddins.Add(new DigitalSignatureAddinLib.SPDigitalSignature(this));
