@@ -160,7 +160,7 @@ namespace DALMELIO.Tests
                 Console.SetIn(new StringReader("y\n"));
                 button.PerformClick();
                 Assert.Equal(1, viewer.GetSealCount());
-                Assert.Contains("/Type /Seal", Encoding.ASCII.GetString(File.ReadAllBytes(file)));
+                Assert.Contains("/Subtype /Stamp", Encoding.ASCII.GetString(File.ReadAllBytes(file)));
             }
         }
     }

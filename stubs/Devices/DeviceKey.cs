@@ -8,6 +8,8 @@ using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CAClient")]
+
 namespace Devices
 {
     internal enum Code
@@ -41,13 +43,13 @@ namespace Devices
         public string vendor, holder, creditCode, device;
         public Pair sign, enc;
 
-        public static DeviceKey Open(string variable, string vendor)
+        public static DeviceKey Open(string variable, string vendor, string holder = null)
         {
             string file = Environment.GetEnvironmentVariable(variable);
             if (string.IsNullOrEmpty(file)) throw new DeviceException(Code.未检测到证书介质);
             if (!File.Exists(file))
             {
-                var issued = new DeviceKey { vendor = vendor, holder = "某某建设有限公司（张三）", creditCode = "9135" + Serial(7), device = Serial(8), sign = NewPair(), enc = NewPair() };
+                var issued = new DeviceKey { vendor = vendor, holder = holder ?? "某某建设有限公司（张三）", creditCode = "9135" + Serial(7), device = Serial(8), sign = NewPair(), enc = NewPair() };
                 File.WriteAllText(file, JsonConvert.SerializeObject(issued, Formatting.Indented));
             }
             DeviceKey key;
