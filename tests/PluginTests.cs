@@ -30,7 +30,11 @@ namespace DALMELIO.Tests
         public void LaunchRegistersProvidersAndHooksAndCloseRemovesThem()
         {
             TestSln.Open();
-            new LaunchCmd().Run();
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try { new LaunchCmd().Run(); } finally { Console.SetOut(console); }
+            Assert.DoesNotContain("CamView.ocx", output.ToString());
             Assert.IsType<SecurityProvider>(SecurityHelper.Provider);
             Assert.True(Directory.Exists(Path.Combine(Environment.GetEnvironmentVariable("TEMP"), "DALMELIO")));
             Assert.Contains(ConverXml2DB.Handler, SQLiteHelper.PostConverXml2DB.GetInvocationList());
