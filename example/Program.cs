@@ -54,6 +54,10 @@ static class Program
                 return verified;
             case "caname":
                 string name = handler.GetCAName(null, "CAPICOM_DIGITAL_SIGNATURE_KEY_USAGE");
+                if (name != "")
+                {
+                    SlnService.SaveSln(); // the bid is saved: SyncDataXmlHandler stores the chosen method
+                }
                 Console.WriteLine("caname: " + name + " (" + SelectCA.CAType + ")");
                 return name != "";
             case "checkbq":
