@@ -25,11 +25,10 @@ namespace DALMELIO.Tests
         }
 
         [Fact]
-        public void AFailedLoadDoesNotThrowUntilInvoke()
+        public void AFailedLoadThrowsWithTheLoadersErrorText()
         {
-            var dll = new DllInvoke("/nonexistent/GSClient0.dll");
-            Assert.Throws<ArgumentNullException>(() => dll.Invoke("pow", typeof(Pow)));
-            Assert.Equal("No such file or directory", DllInvoke.GetSysErrMsg(2));
+            var e = Assert.Throws<DllNotFoundException>(() => new DllInvoke("/nonexistent/GSClient0.dll"));
+            Assert.Equal("No such file or directory", e.Message);
             Assert.Null(DllInvoke.GetSysErrMsg(123456));
         }
     }

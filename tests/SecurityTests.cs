@@ -123,13 +123,32 @@ namespace DALMELIO.Tests
             Assert.False(Verify(ca, file, caInfo));
         }
 
-        /// <summary>Through the handler; its two-argument overload reaches the 瑞证通 path only while 签名证书内容 is set.</summary>
+        /// <summary>The unified client signs no data (its certificate is the placeholder text): its files are checked by the
+        /// stored MD5. 瑞证通 needs the MD5 and certificate.</summary>
+        [Fact]
+        public void VerifyWithoutADeviceSignatureChecksTheDigest()
+        {
+            Open("多CA客户端");
+            model.SetValue("统一CA客户端CA厂商", "szonejjm");
+            Assert.True(Run(SignSteps + "<Step Type='签名公钥' Dest='签名证书内容'/>", out string msg), msg);
+            string file = Path.Combine(dir, "bid.zip");
+            Assert.True(Verify("多CA客户端", file, CAInfo(false)));
+            File.AppendAllText(file, "x");
+            Assert.False(Verify("多CA客户端", file, CAInfo(false)));
+
+            model.SetValue("CA厂商", "瑞证通");
+            model.SetValue("MD5", "");
+            Assert.False(Verify("多CA客户端", file, CAInfo(true)));
+        }
+
+        /// <summary>Through the handler; its two-argument overload checks every certificate's signature with the 瑞证通
+        /// control, which the 便利签 middleware's signatures don't fit.</summary>
         bool Verify(string ca, string file, string caInfo)
         {
             string msg = "";
             var handler = new SecurityHandler();
             bool verified = handler.VerifySign(file, caInfo, ref msg);
-            return ca == "瑞证通" || ca == "手机移动证书" ? verified & handler.VerifySign(file, model.GetValue("数字签名")) : verified;
+            return ca == "省企业统一CA" || ca == "便利签" ? verified : verified & handler.VerifySign(file, model.GetValue("数字签名"));
         }
 
         [Theory, MemberData(nameof(CAs))]

@@ -51,7 +51,7 @@ namespace DALMELIO.Extension.MidaDor
                  try
                  {
                      GEB7ServiceManager.SlnService.SaveSln();
-                     if (new DataModel("获取报建信息") == null)
+                     if (new DataModel("获取报建信息").Node == null)
                      {
                          MessageBox.MessageInfo.Warning("没有配置报建信息接口内容，请检查!");
                          return;
@@ -111,7 +111,9 @@ namespace DALMELIO.Extension.MidaDor
                          }
 
                          frmAreaSelect f = new frmAreaSelect();
-                         if (f.ShowDialog() == System.Windows.Forms.DialogResult.Cancel)
+                         bool cancelled = f.ShowDialog() == System.Windows.Forms.DialogResult.Cancel;
+                         f.Dispose();
+                         if (cancelled)
                          {
                              MessageBox.MessageInfo.ShowFailInfo("请选择地区！");
                              return;

@@ -30,25 +30,29 @@ namespace DALMELIO.Extension.MidaDor
             //判断注册
             if (!COMHelper.IsRegistered("3AF37DC1-9B07-402B-95F6-146C89092CFF"))
             {
-                // The " /s" flag runs regsvr32 silently. It is appended to the path inside the
-                // same argument string, so the path carries no quotes.
-                string ocxpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Lib\CamView.ocx" + " /s";
+                // The " /s" flag runs regsvr32 silently. It follows the quoted path in the same
+                // argument string, so a folder with spaces stays one argument.
+                string ocxpath = "\"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Lib\CamView.ocx" + "\" /s";
                 Process Proc = new Process();
                 try
                 {
                     Proc.StartInfo.FileName = "Regsvr32.exe";    //--设置要启动的程序名称
-                    Proc.StartInfo.RedirectStandardInput = true;    //--重定向输入
-                    Proc.StartInfo.RedirectStandardOutput = true;   //重定向输出
-                    Proc.StartInfo.RedirectStandardError = true;    //重定向出错            
+                    Proc.StartInfo.RedirectStandardInput = false;    //--不重定向输入
+                    Proc.StartInfo.RedirectStandardOutput = false;   //不重定向输出
+                    Proc.StartInfo.RedirectStandardError = false;    //不重定向出错            
                     Proc.StartInfo.UseShellExecute = false;
-                    // Verb only applies with shell execute, and UseShellExecute is false here.
+                    // Verb only applies with shell execute, which the elevation needs.
                     Proc.StartInfo.Verb = "RunAs";
-                    Proc.StartInfo.UseShellExecute = false;
+                    Proc.StartInfo.UseShellExecute = true;
                     Proc.StartInfo.Arguments = ocxpath;
                     Proc.Start();
-                    // Blocks startup until regsvr32 finishes. Its exit code is never checked, so
-                    // only a failure to launch shows the message.
+                    // Blocks startup until regsvr32 finishes. A failed registration, like a failure
+                    // to launch or a declined elevation, shows the message.
                     Proc.WaitForExit();
+                    if (Proc.ExitCode != 0)
+                    {
+                        throw new Exception("Regsvr32: " + Proc.ExitCode);
+                    }
                     Proc.Close();
                 }
                 catch (Exception)
@@ -483,15 +487,13 @@ namespace DALMELIO.Extension.MidaDor
                     {
                         var temname = new DataModel(item).GetValue("Name").ToSafeString();
                         XmlNode tileZ = trenderNode.SelectSingleNode("Node[@Name='" + temname + "']");
-                        // A missing tender child throws here before the null check below, so the
-                        // whole sync stops and returns false.
-                        bool valueZ = tileZ.GetValue("IsVisible").ToSafeBoolean(false);
                         XmlNode tile = bidderNode.SelectSingleNode("Node[@Name='" + temname + "']");
                         if (tileZ == null)
                         {
                             new DataModel(tile).SetValue("IsVisible", false, false);
                             continue;
                         }
+                        bool valueZ = tileZ.GetValue("IsVisible").ToSafeBoolean(false);
                         bool value = new DataModel(tile).GetValue("IsVisible").ToSafeBoolean(false);
                         if (value != valueZ)
                         {

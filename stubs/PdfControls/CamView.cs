@@ -1,5 +1,5 @@
 // Stand-in for AxCamView.AxCamViewOCX, the PDF viewer control of the unified CA client: opens a
-// PDF file, pages through it with a bookmark list, reloads and prints it. Signing is not done here.
+// PDF file, pages through it with a bookmark list and prints it. Signing is not done here.
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -59,13 +59,6 @@ namespace AxCamView
         public void showOrHideBookMark() => bShowBookMark = !bShowBookMark;
 
         public void gotoPage(int page) => GoTo(page);
-
-        /// <summary>Re-reads the open file from disk, then redraws.</summary>
-        public override void Refresh()
-        {
-            Document?.Reload();
-            base.Refresh();
-        }
 
         public void printPDFFile(string printerName, string pages, bool wait)
         {

@@ -51,8 +51,6 @@ namespace PdfControls
         /// <summary>Stamp annotations in the latest version of the file.</summary>
         public int SealCount => objects.Values.Count(o => StampRx.IsMatch(o));
 
-        public void Reload() => Parse(File.ReadAllBytes(FilePath));
-
         void Parse(byte[] bytes)
         {
             var text = Latin1.GetString(bytes);

@@ -147,14 +147,14 @@ namespace DALMELIO.Extension.MidaDor.Util
         }
 
         /// <summary>
-        /// 该接口已不存在
+        /// 该接口已不存在：没有摘要和签名证书无法验签，一律不通过
         /// </summary>
         /// <param name="file"></param>
         /// <param name="key"></param>
         /// <returns></returns>
         public static bool VerifySign(string file, string key)
         {
-            return true;
+            return false;
         }
 
         /// <summary>

@@ -556,19 +556,19 @@ namespace DALMELIO.Extension.MidaDor.Command
             else if (_vendor == SelectCA.CA方式类型.省企业统一CA.ToString())
             {
                 var szOily = "";
-                return CryptoHelper_MidaDorSQYTYCA.VerifySign(file, md5, ref szOily);
+                return CryptoHelper_MidaDorSQYTYCA.VerifySign(file, key, ref szOily);
             }
             else if (_vendor.Contains("融合_"))
             {
                 CryptoHelper_MidaDorRH.IntServer(_vendor.Replace("融合_", ""));
-                return CryptoHelper_MidaDorRH.VerifySign(file, md5);
+                return CryptoHelper_MidaDorRH.VerifySign(file, key);
             }
             else if (_vendor.Equals(TELPHONECA))
             {
                 return CryptoHelper_Telphone.VerifySign(file, key);
             }
 
-            return true;
+            return CryptoHelper.VerifySign(file, key, md5, signCert);
         }
 
         public bool VerifySign(string verifyFile, string caInfoXMLFile, ref string message)
@@ -652,7 +652,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                     CryptoHelper_MidaDorRH.IntServer(_vendor.Replace("融合_", ""));
                     return CryptoHelper_MidaDorRH.VerifySign(verifyFile, signCert);
                 }
-                return true;
+                return CryptoHelper.VerifySign(verifyFile, signCert, md5, _cert);
             }
             catch (Exception ex)
             {

@@ -41,12 +41,13 @@ namespace DALMELIO.Extension.MidaDor.Util
             // DLLs in that folder resolve, then the default search order is restored.
             SetDllDirectory(Path.GetDirectoryName(DLLPath));
             hLib = LoadLibrary(DLLPath);
+            int errCode = Marshal.GetLastWin32Error();
             SetDllDirectory(null);
-            // A failed load leaves hLib zero and does not throw; the text is fetched but not
-            // passed on, so callers learn of it only when Invoke fails.
+            // A failed load throws with the loader's error text.
             if (hLib.Equals(IntPtr.Zero))
             {
-                string tt = GetSysErrMsg(Marshal.GetLastWin32Error());
+                string tt = GetSysErrMsg(errCode);
+                throw new DllNotFoundException(tt);
             }
         }
 

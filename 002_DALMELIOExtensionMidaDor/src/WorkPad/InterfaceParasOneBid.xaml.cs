@@ -230,8 +230,10 @@ namespace DALMELIO.Extension.MidaDor.WorkPad
         {
             txt_Search.Focus();
             // Marking the event handled stops the default mouse handling. The click then only
-            // gives focus, and GotFocus clears the placeholder.
+            // gives focus, and GotFocus clears the placeholder; later clicks in the focused box
+            // place the caret until LostFocus subscribes again.
             e.Handled = true;
+            txt_Search.PreviewMouseDown -= Txt_Search_PreviewMouseDown;
         }
 
 

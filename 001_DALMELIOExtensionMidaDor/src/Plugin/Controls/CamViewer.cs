@@ -62,7 +62,8 @@ namespace DALMELIO.Extension.MidaDor.Plugin.Controls
 
             try
             {
-                axCamViewOCX1.Refresh();
+                Close();
+                axCamViewOCX1.open(_CurrentFile);
                 b = true;
             }
             catch
@@ -389,7 +390,7 @@ namespace DALMELIO.Extension.MidaDor.Plugin.Controls
             finally
             {
                 if (File.Exists(sNewSrcPDF)) File.Delete(sNewSrcPDF);
-                var sNewSrcXML = Path.Combine(sNewSrcPDF, ".pdf");
+                var sNewSrcXML = sNewSrcPDF + ".pdf";
                 if (File.Exists(sNewSrcXML)) File.Delete(sNewSrcXML);
                 if (File.Exists(sOutTxtFile)) File.Delete(sOutTxtFile);
                 sNewSrcXML = Path.Combine(tempFolder, guid + ".edc");
