@@ -9,7 +9,7 @@ namespace DALMELIO.Extension.MidaDor
         public override void Run()
         {
 
-            DocumentHelper.RemoveProvider((DocType)4);
+            DocumentHelper.RemoveProvider(DocType.PDF);
             SQLiteHelper.PostConverXml2DB -= ConverXml2DB.Handler;
           
         }

@@ -544,7 +544,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                 _vendor = doc.SelectSingleNode("CA信息/CA厂商").InnerText;
             }
 
-            if (_vendor.Equals(FJCA) || !signCert.Equals("福建省采用统一加解密后，不需要写入到接口的字符，统一传该文字"))
+            if (_vendor.Equals(FJCA) || !signCert.Equals(CryptoHelper.CMidaDorHintString))
             {
                 if (!md5.Equals(string.Empty) && !signCert.Equals(string.Empty))
                 {
