@@ -96,7 +96,7 @@ namespace DALMELIO.Extension.MidaDor
                          }
                          else if (CaType == "便利签")
                          {
-                             DALMELIO.Extension.MidaDor.Util.CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
+                             DALMELIO.Extension.MidaDor.Util.CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
                              Key = DALMELIO.Extension.MidaDor.Util.CryptoHelper_MidaDorRH.GetCAName();
                          }
 

@@ -41,7 +41,7 @@ namespace DALMELIO.Extension.MidaDor
             {
                 // Defaults to 瑞证通 when no solution data file exists or no CA type has been stored
                 // yet.
-                CA方式类型 cANew = CA方式类型.瑞证通;
+                CA方式类型 caType = CA方式类型.瑞证通;
                 DataModel dataModel = null;
                 if (SlnService.CurrentSln.WordDir != null && File.Exists(SlnService.CurrentSln.GetDataPath()))
                 {
@@ -55,36 +55,36 @@ namespace DALMELIO.Extension.MidaDor
                     {
                         dataModel = new DataModel("基本信息/项目情况");
                     }
-                    if (!dataModel.GetValue("CA类型", null, null, null).Equals(string.Empty))
+                    if (!dataModel.GetValue("CA类型").Equals(string.Empty))
                     {
-                        if (dataModel.GetValue("CA类型", null, null, null).ToString() == "多CA客户端")
+                        if (dataModel.GetValue("CA类型").ToString() == "多CA客户端")
                         {
-                            cANew = CA方式类型.多CA客户端;
+                            caType = CA方式类型.多CA客户端;
                         }
-                        else if (dataModel.GetValue("CA类型", null, null, null).ToString() == "手机移动证书")
+                        else if (dataModel.GetValue("CA类型").ToString() == "手机移动证书")
                         {
-                            cANew = CA方式类型.手机移动证书;
+                            caType = CA方式类型.手机移动证书;
                         }
-                        else if (dataModel.GetValue("CA类型", null, null, null).ToString() == "省企业统一CA")
+                        else if (dataModel.GetValue("CA类型").ToString() == "省企业统一CA")
                         {
-                            cANew = CA方式类型.省企业统一CA;
+                            caType = CA方式类型.省企业统一CA;
                         }
-                        else if (dataModel.GetValue("CA类型", null, null, null).ToString() == "便利签")
+                        else if (dataModel.GetValue("CA类型").ToString() == "便利签")
                         {
                             // Sets CA_Code as a side effect of reading this property. An unknown
                             // 便利签 vendor leaves the previous CA_Code in place.
-                            switch (dataModel.GetValue("便利签CA类型",null,null,null).ToString())
+                            switch (dataModel.GetValue("便利签CA类型").ToString())
                             {
                                 case "首众CA": CA_Code = "SOZONE";break;
                                 case "西部CA": CA_Code = "KINSEC";break;
                                 case "瑞术CA": CA_Code = "FJREACH";break;
                             }
-                            cANew = CA方式类型.便利签;
+                            caType = CA方式类型.便利签;
                         }
-                        else { cANew = CA方式类型.瑞证通; }
+                        else { caType = CA方式类型.瑞证通; }
                     }
                 }
-                return cANew;
+                return caType;
             }
         }
 

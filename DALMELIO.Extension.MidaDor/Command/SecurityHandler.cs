@@ -44,137 +44,137 @@ namespace DALMELIO.Extension.MidaDor.Command
             try
             {
                 step = "获取 " + CryptoType;
-                string cAOwner = Model.GetValue("CA颁发者").ToSafeString();
+                string caIssuer = Model.GetValue("CA颁发者").ToSafeString();
                 string caInfoFile = Path.Combine(GEB7ServiceManager.SlnService.CurrentSln.WordDir, "CaInfo.txt");
                 if (CryptoType.Equals("锁硬件序列号"))
                 {
-                    string strNew = "";
+                    string hardwareSerial = "";
                     if (SelectCA.CAType == SelectCA.CA方式类型.多CA客户端)
                     {
-                        strNew = Model.GetValue("统一CA客户端社会信用代码").ToSafeString();
+                        hardwareSerial = Model.GetValue("统一CA客户端社会信用代码").ToSafeString();
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.省企业统一CA)
                     {
-                        strNew = CryptoHelper_MidaDorSQYTYCA.GetCertExtensionByOid(ref msg);
+                        hardwareSerial = CryptoHelper_MidaDorSQYTYCA.GetCertExtensionByOid(ref msg);
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.手机移动证书)
                     {
-                        strNew = CryptoHelper_Telphone.GetCertExtensionByOid(ref msg);
+                        hardwareSerial = CryptoHelper_Telphone.GetCertExtensionByOid(ref msg);
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.便利签)
                     {
-                        CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
-                        strNew = CryptoHelper_MidaDorRH.GetCertExtensionByOid(ref msg);
+                        CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
+                        hardwareSerial = CryptoHelper_MidaDorRH.GetCertExtensionByOid(ref msg);
                     }
                     else
                     {
-                        strNew = CryptoHelper_FJCA.GetCertExtensionByOid(ref msg);
+                        hardwareSerial = CryptoHelper_FJCA.GetCertExtensionByOid(ref msg);
                     }
 
-                    Model.SetValue(Dest, strNew, false);
+                    Model.SetValue(Dest, hardwareSerial, false);
                 }
                 else if (CryptoType.Equals("加密证书序列号"))
                 {
-                    string mss = "";
+                    string encryptSerial = "";
                     if (SelectCA.CAType == SelectCA.CA方式类型.多CA客户端)
                     {
-                        mss = Model.GetValue("统一CA客户端证书序列号").ToSafeString();
+                        encryptSerial = Model.GetValue("统一CA客户端证书序列号").ToSafeString();
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.省企业统一CA)
                     {
-                        mss = CryptoHelper_MidaDorSQYTYCA.GetKeySerial("Encrypt", ref msg);
+                        encryptSerial = CryptoHelper_MidaDorSQYTYCA.GetKeySerial("Encrypt", ref msg);
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.手机移动证书)
                     {
-                        mss = CryptoHelper_Telphone.GetKeySerial("2");
+                        encryptSerial = CryptoHelper_Telphone.GetKeySerial("2");
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.便利签)
                     {
-                        CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
-                        mss = CryptoHelper_MidaDorRH.GetKeySerial("Encrypt", ref msg);
+                        CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
+                        encryptSerial = CryptoHelper_MidaDorRH.GetKeySerial("Encrypt", ref msg);
                     }
                     else
                     {
-                        mss = CryptoHelper_FJCA.GetKeySerial(cAOwner, Model.GetValue("CA加密密钥类型").ToSafeString(), ref msg);
+                        encryptSerial = CryptoHelper_FJCA.GetKeySerial(caIssuer, Model.GetValue("CA加密密钥类型").ToSafeString(), ref msg);
                     }
 
-                    if (mss.Equals(string.Empty))
+                    if (encryptSerial.Equals(string.Empty))
                     {
                         return false;
                     }
-                    Model.SetValue(Dest, mss, false);
+                    Model.SetValue(Dest, encryptSerial, false);
                 }
                 else if (CryptoType.Equals("签名证书序列号"))
                 {
-                    string har = "";
+                    string signSerial = "";
                     if (SelectCA.CAType == SelectCA.CA方式类型.多CA客户端)
                     {
-                        har = Model.GetValue("统一CA客户端证书序列号").ToSafeString();
+                        signSerial = Model.GetValue("统一CA客户端证书序列号").ToSafeString();
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.省企业统一CA)
                     {
 
-                        har = CryptoHelper_MidaDorSQYTYCA.GetKeySerial("Sign", ref msg);
+                        signSerial = CryptoHelper_MidaDorSQYTYCA.GetKeySerial("Sign", ref msg);
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.手机移动证书)
                     {
 
-                        har = CryptoHelper_Telphone.GetKeySerial("1");
+                        signSerial = CryptoHelper_Telphone.GetKeySerial("1");
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.便利签)
                     {
-                        CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
-                        har = CryptoHelper_MidaDorRH.GetKeySerial("Sign", ref msg);
+                        CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
+                        signSerial = CryptoHelper_MidaDorRH.GetKeySerial("Sign", ref msg);
                     }
                     else
                     {
 
-                        har = CryptoHelper_FJCA.GetKeySerial(cAOwner, Model.GetValue("CA签名密钥类型").ToSafeString(), ref msg);
+                        signSerial = CryptoHelper_FJCA.GetKeySerial(caIssuer, Model.GetValue("CA签名密钥类型").ToSafeString(), ref msg);
                     }
 
-                    if (har.Equals(string.Empty))
+                    if (signSerial.Equals(string.Empty))
                     {
                         return false;
                     }
-                    Model.SetValue(Dest, har, false);
+                    Model.SetValue(Dest, signSerial, false);
                 }
                 else if (CryptoType.Equals("签名公钥"))
                 {
-                    string patter = "";
+                    string signPublicKey = "";
                     if (SelectCA.CAType == SelectCA.CA方式类型.多CA客户端)
                     {
-                        patter = CryptoHelper.GetUserCertificateB64Cer(cAOwner, Model.GetValue("CA签名密钥类型").ToSafeString(), ref msg);
+                        signPublicKey = CryptoHelper.GetUserCertificateB64Cer(caIssuer, Model.GetValue("CA签名密钥类型").ToSafeString(), ref msg);
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.省企业统一CA)
                     {
-                        patter = CryptoHelper_MidaDorSQYTYCA.GetUserCertificateB64Cer("Sign", ref msg);
+                        signPublicKey = CryptoHelper_MidaDorSQYTYCA.GetUserCertificateB64Cer("Sign", ref msg);
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.手机移动证书)
                     {
-                        patter = CryptoHelper_Telphone.GetUserCertificateB64Cer("1");
+                        signPublicKey = CryptoHelper_Telphone.GetUserCertificateB64Cer("1");
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.便利签)
                     {
-                        CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
-                        patter = CryptoHelper_MidaDorRH.GetUserCertificateB64Cer("Sign", ref msg);
+                        CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
+                        signPublicKey = CryptoHelper_MidaDorRH.GetUserCertificateB64Cer("Sign", ref msg);
                     }
                     else
                     {
-                        patter = CryptoHelper_FJCA.GetUserCertificateB64Cer(Model.GetValue("CA签名密钥类型").ToSafeString(), ref msg);
+                        signPublicKey = CryptoHelper_FJCA.GetUserCertificateB64Cer(Model.GetValue("CA签名密钥类型").ToSafeString(), ref msg);
                     }
 
-                    if (patter.Equals(string.Empty))
+                    if (signPublicKey.Equals(string.Empty))
                     {
                         return false;
                     }
-                    Model.SetValue(Dest, patter, false);
+                    Model.SetValue(Dest, signPublicKey, false);
                 }
                 else if (CryptoType.Equals("加密公钥"))
                 {
                     string key = "";
                     if (SelectCA.CAType == SelectCA.CA方式类型.多CA客户端)
                     {
-                        key = CryptoHelper.GetUserCertificateB64Cer(cAOwner, Model.GetValue("CA加密密钥类型").ToSafeString(), ref msg);
+                        key = CryptoHelper.GetUserCertificateB64Cer(caIssuer, Model.GetValue("CA加密密钥类型").ToSafeString(), ref msg);
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.省企业统一CA)
                     {
@@ -186,7 +186,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.便利签)
                     {
-                        CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
+                        CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
                         key = CryptoHelper_MidaDorRH.GetUserCertificateB64Cer("Encrypt", ref msg);
                     }
                     else
@@ -218,7 +218,7 @@ namespace DALMELIO.Extension.MidaDor.Command
 
                     if (SelectCA.CAType == SelectCA.CA方式类型.多CA客户端)
                     {
-                        sign = CryptoHelper.SignFile(Path.Combine(WorkDir, Source), cAOwner, Model.GetValue("CA签名密钥类型").ToSafeString(), ref msg, ref md5, ref _cert);
+                        sign = CryptoHelper.SignFile(Path.Combine(WorkDir, Source), caIssuer, Model.GetValue("CA签名密钥类型").ToSafeString(), ref msg, ref md5, ref _cert);
 
 
                     }
@@ -232,7 +232,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.便利签)
                     {
-                        CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
+                        CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
                         sign = CryptoHelper_MidaDorRH.SignFile(Path.Combine(WorkDir, Source), ref msg, ref md5, ref _cert);
                     }
                     else
@@ -262,7 +262,7 @@ namespace DALMELIO.Extension.MidaDor.Command
 
                     if (SelectCA.CAType == SelectCA.CA方式类型.多CA客户端)
                     {
-                        data = CryptoHelper.EncryptDatabyCert(data, cAOwner, Model.GetValue("CA加密密钥类型").ToSafeString(), client_vendor, ref msg);
+                        data = CryptoHelper.EncryptDatabyCert(data, caIssuer, Model.GetValue("CA加密密钥类型").ToSafeString(), client_vendor, ref msg);
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.省企业统一CA)
                     {
@@ -274,12 +274,12 @@ namespace DALMELIO.Extension.MidaDor.Command
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.便利签)
                     {
-                        CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
+                        CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
                         data = CryptoHelper_MidaDorRH.EncryptDatabyCert(data, ref msg);
                     }
                     else
                     {
-                        data = CryptoHelper_FJCA.EncryptDatabyCert(data, cAOwner, Model.GetValue("CA加密密钥类型").ToSafeString(), ref msg);
+                        data = CryptoHelper_FJCA.EncryptDatabyCert(data, caIssuer, Model.GetValue("CA加密密钥类型").ToSafeString(), ref msg);
                     }
 
 
@@ -307,40 +307,40 @@ namespace DALMELIO.Extension.MidaDor.Command
                 }
                 else if (CryptoType.Equals("CA厂商"))
                 {
-                    string strNew = "";
+                    string vendor = "";
                     if (SelectCA.CAType == SelectCA.CA方式类型.多CA客户端)
                     {
-                        strNew = Model.GetValue("统一CA客户端CA厂商").ToSafeString();
-                        if (strNew.IsNullOrEmpty() && !CryptoHelper.GetCAName(cAOwner, Model.GetValue("CA加密密钥类型").ToSafeString()).IsNullOrEmpty())
+                        vendor = Model.GetValue("统一CA客户端CA厂商").ToSafeString();
+                        if (vendor.IsNullOrEmpty() && !CryptoHelper.GetCAName(caIssuer, Model.GetValue("CA加密密钥类型").ToSafeString()).IsNullOrEmpty())
                         {
                             DataModel dm = new DataModel("标书生成/接口信息");
                             dm.SetValue("统一CA客户端证书序列号", CryptoHelper.统一CA客户端证书序列号, false);
                             dm.SetValue("统一CA客户端社会信用代码", CryptoHelper.统一CA客户端社会信用代码, false);
-                            strNew = CryptoHelper.统一CA客户端CA厂商;
+                            vendor = CryptoHelper.统一CA客户端CA厂商;
                         }
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.省企业统一CA)
                     {
-                        strNew = SelectCA.CA方式类型.省企业统一CA.ToString();
+                        vendor = SelectCA.CA方式类型.省企业统一CA.ToString();
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.手机移动证书)
                     {
-                        strNew = TELPHONECA;
+                        vendor = TELPHONECA;
                     }
                     else if (SelectCA.CAType == SelectCA.CA方式类型.便利签)
                     {
-                        strNew = "融合_" + SelectCA.CA_Code;
+                        vendor = "融合_" + SelectCA.CA_Code;
                     }
                     else
                     {
-                        strNew = FJCA;
+                        vendor = FJCA;
                     }
-                    if (strNew.Equals(string.Empty))
+                    if (vendor.Equals(string.Empty))
                     {
                         return false;
                     }
 
-                    Model.SetValue(Dest, strNew, false);
+                    Model.SetValue(Dest, vendor, false);
                 }
                 step = "end 锁硬件序列号";
 
@@ -361,16 +361,16 @@ namespace DALMELIO.Extension.MidaDor.Command
             try
             {
                 string inlinePassword = string.Empty;
-                string staff = "FJCA";
+                string issuer = "FJCA";
                 string keyUsage = "CAPICOM_DATA_ENCIPHERMENT_KEY_USAGE";
-                string signCert = string.Empty;
+                string envelope = string.Empty;
                 if (doc.SelectSingleNode("CAInfo/文件数字信息/数字信封") != null)
                 {
-                    signCert = doc.SelectSingleNode("CAInfo/文件数字信息/数字信封").InnerText;
+                    envelope = doc.SelectSingleNode("CAInfo/文件数字信息/数字信封").InnerText;
                 }
                 else if (doc.SelectSingleNode("CA信息/文件数字信息").Attributes["数字信封"] != null)
                 {
-                    signCert = doc.SelectSingleNode("CA信息/文件数字信息").Attributes["数字信封"].Value;
+                    envelope = doc.SelectSingleNode("CA信息/文件数字信息").Attributes["数字信封"].Value;
                 }
 
                 string _vendor = string.Empty;
@@ -382,7 +382,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                 {
                     _vendor = doc.SelectSingleNode("CA信息/CA厂商").InnerText;
                 }
-                if (string.IsNullOrEmpty(signCert))
+                if (string.IsNullOrEmpty(envelope))
                 {
                     message = "数字签名获取失败！";
                     return false;
@@ -390,14 +390,14 @@ namespace DALMELIO.Extension.MidaDor.Command
 
                 //防止在client和sln在加密和解密不会自适应
                 string _encryptFile = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), "DALMELIO", "EncryptData.txt");
-                string _encryptFile_ = Path.Combine(Path.GetDirectoryName(caInfoXMLFile), "EncryptData.txt");
-                if (File.Exists(_encryptFile_))
+                string _sourceEncryptFile = Path.Combine(Path.GetDirectoryName(caInfoXMLFile), "EncryptData.txt");
+                if (File.Exists(_sourceEncryptFile))
                 {
-                    File.Copy(_encryptFile_, _encryptFile, true);
+                    File.Copy(_sourceEncryptFile, _encryptFile, true);
                 }
                 if (_vendor.Equals(FJCA) || (_vendor.Equals("fjreachjjm") && !File.Exists(_encryptFile)))
                 {
-                    inlinePassword = CryptoHelper_FJCA.DecryptDatabyCert(signCert, staff, keyUsage, ref message);
+                    inlinePassword = CryptoHelper_FJCA.DecryptDatabyCert(envelope, issuer, keyUsage, ref message);
 
 
                     if (inlinePassword == "")
@@ -408,7 +408,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                 }
                 else if (_vendor == SelectCA.CA方式类型.省企业统一CA.ToString())
                 {
-                    inlinePassword = CryptoHelper_MidaDorSQYTYCA.DecryptDatabyCert(signCert, ref message);
+                    inlinePassword = CryptoHelper_MidaDorSQYTYCA.DecryptDatabyCert(envelope, ref message);
                     if (inlinePassword == "")
                     {
                         message = "证书解密失败！" + Environment.NewLine + "请确认。" + Environment.NewLine + message;
@@ -417,8 +417,8 @@ namespace DALMELIO.Extension.MidaDor.Command
                 }
                 else if (_vendor.Contains("融合_"))
                 {
-                    CryptoHelper_MidaDorRH.IntServer(_vendor.Replace("融合_", ""));
-                    inlinePassword = CryptoHelper_MidaDorRH.DecryptDatabyCert(signCert, ref message);
+                    CryptoHelper_MidaDorRH.InitServer(_vendor.Replace("融合_", ""));
+                    inlinePassword = CryptoHelper_MidaDorRH.DecryptDatabyCert(envelope, ref message);
                     if (inlinePassword == "")
                     {
                         message = "证书解密失败！" + Environment.NewLine + "请确认。" + Environment.NewLine + message;
@@ -428,7 +428,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                 else if (_vendor == TELPHONECA)
                 {
 
-                    inlinePassword = CryptoHelper_Telphone.DecryptDatabyCert(signCert, staff, keyUsage, ref message);
+                    inlinePassword = CryptoHelper_Telphone.DecryptDatabyCert(envelope, issuer, keyUsage, ref message);
                     if (inlinePassword == "")
                     {
                         message = "证书解密失败！" + Environment.NewLine + "请确认。" + Environment.NewLine + message;
@@ -444,7 +444,7 @@ namespace DALMELIO.Extension.MidaDor.Command
                     }
 
                     inlinePassword = CryptoHelper.DecryptDatabyCert(
-                        _encryptFile, staff, keyUsage, _vendor, ref message);
+                        _encryptFile, issuer, keyUsage, _vendor, ref message);
                     if (inlinePassword == "")
                     {
                         message = "证书解密失败！" + Environment.NewLine + "请确认使用锁和密码是否正确。" + Environment.NewLine + message;
@@ -464,37 +464,37 @@ namespace DALMELIO.Extension.MidaDor.Command
 
         public string GetCAName(string issuer, string keyUsage)
         {
-            string cAName = string.Empty;
-            SelectCA.CA方式类型 cAType = SelectCA.SelectCAType();
-            CATypeClass.选择的CA方式 = cAType;
+            string caName = string.Empty;
+            SelectCA.CA方式类型 caType = SelectCA.SelectCAType();
+            CATypeClass.选择的CA方式 = caType;
             CATypeClass.RHCA_Name = SelectCA.RhCA_Name;
-            if (cAType == SelectCA.CA方式类型.多CA客户端)
+            if (caType == SelectCA.CA方式类型.多CA客户端)
             {
-                cAName = CryptoHelper.GetCAName(issuer, keyUsage);
+                caName = CryptoHelper.GetCAName(issuer, keyUsage);
             }
-            else if (cAType == SelectCA.CA方式类型.省企业统一CA)
+            else if (caType == SelectCA.CA方式类型.省企业统一CA)
             {
-                cAName = CryptoHelper_MidaDorSQYTYCA.GetCAName();
+                caName = CryptoHelper_MidaDorSQYTYCA.GetCAName();
             }
-            else if (cAType == SelectCA.CA方式类型.手机移动证书)
+            else if (caType == SelectCA.CA方式类型.手机移动证书)
             {
-                cAName = CryptoHelper_Telphone.GetCAName();
+                caName = CryptoHelper_Telphone.GetCAName();
             }
-            else if (cAType == SelectCA.CA方式类型.瑞证通)
+            else if (caType == SelectCA.CA方式类型.瑞证通)
             {
-                cAName = CryptoHelper_FJCA.GetCAName(issuer, keyUsage);
+                caName = CryptoHelper_FJCA.GetCAName(issuer, keyUsage);
             }
-            else if (cAType == SelectCA.CA方式类型.便利签)
+            else if (caType == SelectCA.CA方式类型.便利签)
             {
-                CryptoHelper_MidaDorRH.IntServer(SelectCA.CA_Code);
-                cAName = CryptoHelper_MidaDorRH.GetCAName();
+                CryptoHelper_MidaDorRH.InitServer(SelectCA.CA_Code);
+                caName = CryptoHelper_MidaDorRH.GetCAName();
             }
 
-            if (cAName.Contains("（") && cAName.Substring(cAName.Length - 1, 1) == "）")
+            if (caName.Contains("（") && caName.Substring(caName.Length - 1, 1) == "）")
             {
-                cAName = cAName.Substring(0, cAName.LastIndexOf("（"));
+                caName = caName.Substring(0, caName.LastIndexOf("（"));
             }
-            return cAName;
+            return caName;
         }
 
         public string GetCertExtensionByOid()
@@ -506,12 +506,12 @@ namespace DALMELIO.Extension.MidaDor.Command
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            string dir = System.IO.Path.GetDirectoryName(file) + "\\CAInfo.xml";
-            if (!File.Exists(dir))
+            string caInfoFile = System.IO.Path.GetDirectoryName(file) + "\\CAInfo.xml";
+            if (!File.Exists(caInfoFile))
             {
                 return false;
             }
-            doc.Load(dir);
+            doc.Load(caInfoFile);
 
 
             string md5 = string.Empty;
@@ -555,12 +555,12 @@ namespace DALMELIO.Extension.MidaDor.Command
             }
             else if (_vendor == SelectCA.CA方式类型.省企业统一CA.ToString())
             {
-                var szOily = "";
-                return CryptoHelper_MidaDorSQYTYCA.VerifySign(file, key, ref szOily);
+                var message = "";
+                return CryptoHelper_MidaDorSQYTYCA.VerifySign(file, key, ref message);
             }
             else if (_vendor.Contains("融合_"))
             {
-                CryptoHelper_MidaDorRH.IntServer(_vendor.Replace("融合_", ""));
+                CryptoHelper_MidaDorRH.InitServer(_vendor.Replace("融合_", ""));
                 return CryptoHelper_MidaDorRH.VerifySign(file, key);
             }
             else if (_vendor.Equals(TELPHONECA))
@@ -583,17 +583,17 @@ namespace DALMELIO.Extension.MidaDor.Command
                 doc.XmlResolver = null;
                 doc.Load(caInfoXMLFile);
 
-                string signCert = string.Empty;
+                string sign = string.Empty;
                 string md5 = string.Empty;
-                string _cert = string.Empty;
+                string signCert = string.Empty;
 
                 if (doc.SelectSingleNode("CAInfo/文件数字信息/数字签名") != null)
                 {
-                    signCert = doc.SelectSingleNode("CAInfo/文件数字信息/数字签名").InnerText;
+                    sign = doc.SelectSingleNode("CAInfo/文件数字信息/数字签名").InnerText;
                 }
                 else if (doc.SelectSingleNode("CA信息/文件数字信息").Attributes["数字签名"] != null)
                 {
-                    signCert = doc.SelectSingleNode("CA信息/文件数字信息").Attributes["数字签名"].Value;
+                    sign = doc.SelectSingleNode("CA信息/文件数字信息").Attributes["数字签名"].Value;
                 }
 
 
@@ -608,11 +608,11 @@ namespace DALMELIO.Extension.MidaDor.Command
 
                 if (doc.SelectSingleNode("CAInfo/签名证书内容") != null)
                 {
-                    _cert = doc.SelectSingleNode("CAInfo/签名证书内容").InnerText;
+                    signCert = doc.SelectSingleNode("CAInfo/签名证书内容").InnerText;
                 }
                 else if (doc.SelectSingleNode("CA信息/签名证书内容") != null)
                 {
-                    _cert = doc.SelectSingleNode("CA信息/签名证书内容").InnerText;
+                    signCert = doc.SelectSingleNode("CA信息/签名证书内容").InnerText;
                 }
 
                 string _vendor = string.Empty;
@@ -627,32 +627,32 @@ namespace DALMELIO.Extension.MidaDor.Command
 
                 if (_vendor.Equals(FJCA))
                 {
-                    if (!md5.Equals(string.Empty) && !_cert.Equals(string.Empty))
+                    if (!md5.Equals(string.Empty) && !signCert.Equals(string.Empty))
                     {
-                        return CryptoHelper_FJCA.VerifySign(verifyFile, signCert, md5, _cert);
+                        return CryptoHelper_FJCA.VerifySign(verifyFile, sign, md5, signCert);
                     }
 
-                    return CryptoHelper_FJCA.VerifySign(verifyFile, signCert);
+                    return CryptoHelper_FJCA.VerifySign(verifyFile, sign);
                 }
                 else if (_vendor.Equals(TELPHONECA))
                 {
-                    if (!md5.Equals(string.Empty) && !_cert.Equals(string.Empty))
+                    if (!md5.Equals(string.Empty) && !signCert.Equals(string.Empty))
                     {
-                        return CryptoHelper_Telphone.VerifySign(verifyFile, signCert, md5, _cert);
+                        return CryptoHelper_Telphone.VerifySign(verifyFile, sign, md5, signCert);
                     }
 
-                    return CryptoHelper_Telphone.VerifySign(verifyFile, signCert);
+                    return CryptoHelper_Telphone.VerifySign(verifyFile, sign);
                 }
                 else if (_vendor == SelectCA.CA方式类型.省企业统一CA.ToString())
                 {
-                    return CryptoHelper_MidaDorSQYTYCA.VerifySign(verifyFile, signCert, ref message);
+                    return CryptoHelper_MidaDorSQYTYCA.VerifySign(verifyFile, sign, ref message);
                 }
                 else if (_vendor.Contains("融合_"))
                 {
-                    CryptoHelper_MidaDorRH.IntServer(_vendor.Replace("融合_", ""));
-                    return CryptoHelper_MidaDorRH.VerifySign(verifyFile, signCert);
+                    CryptoHelper_MidaDorRH.InitServer(_vendor.Replace("融合_", ""));
+                    return CryptoHelper_MidaDorRH.VerifySign(verifyFile, sign);
                 }
-                return CryptoHelper.VerifySign(verifyFile, signCert, md5, _cert);
+                return CryptoHelper.VerifySign(verifyFile, sign, md5, signCert);
             }
             catch (Exception ex)
             {

@@ -9,7 +9,7 @@ namespace DALMELIO.Extension.MidaDor.Util
 
         #region 建站连接
 
-        public static void IntServer(string code)
+        public static void InitServer(string code)
         {
             switch (code)
             {
