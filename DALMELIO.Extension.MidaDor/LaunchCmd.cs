@@ -40,7 +40,6 @@ namespace DALMELIO.Extension.MidaDor
                     Proc.StartInfo.RedirectStandardInput = false;    //--不重定向输入
                     Proc.StartInfo.RedirectStandardOutput = false;   //不重定向输出
                     Proc.StartInfo.RedirectStandardError = false;    //不重定向出错            
-                    Proc.StartInfo.UseShellExecute = false;
                     // Verb only applies with shell execute, which the elevation needs.
                     Proc.StartInfo.Verb = "RunAs";
                     Proc.StartInfo.UseShellExecute = true;
@@ -183,7 +182,7 @@ namespace DALMELIO.Extension.MidaDor
             // 改变指定
             foreach (XmlNode node in bidderList)
             {
-                changeNodeViible(node, tenderList);
+                changeNodeVisible(node, tenderList);
                 if (node.HasChildNodes)
                 {
                     ChangeNodeListVisible(node.ChildNodes, tenderList);
@@ -191,20 +190,20 @@ namespace DALMELIO.Extension.MidaDor
             }
         }
         //改变节点可视性
-        private void changeNodeViible(XmlNode biderNode, XmlNodeList tenderList)
+        private void changeNodeVisible(XmlNode bidderNode, XmlNodeList tenderList)
         {
             foreach (XmlNode node in tenderList)
             {
                 try
                 {
-                    if (biderNode.GetValue("Name") == node.GetValue("Name"))
+                    if (bidderNode.GetValue("Name") == node.GetValue("Name"))
                     {
-                        (biderNode as XmlElement).SetAttribute("IsVisible", node.GetValue("IsVisible").ToLower());
+                        (bidderNode as XmlElement).SetAttribute("IsVisible", node.GetValue("IsVisible").ToLower());
                         return;
                     }
                     else if (node.HasChildNodes)
                     {
-                        changeNodeViible(biderNode, node.ChildNodes);
+                        changeNodeVisible(bidderNode, node.ChildNodes);
                     }
                 }
                 catch { }
@@ -474,9 +473,9 @@ namespace DALMELIO.Extension.MidaDor
         /// 同步
         /// </summary>
         /// <param name="bidderNode">待选中的模型</param>
-        /// <param name="trenderNode">选中的模型</param>
+        /// <param name="tenderNode">选中的模型</param>
         /// <returns></returns>
-        private bool SyncSingleNode(XmlNode bidderNode, XmlNode trenderNode)
+        private bool SyncSingleNode(XmlNode bidderNode, XmlNode tenderNode)
         {
             //1.设置子节点选中关系【第1节。。。，第9节。。。】
             try
@@ -486,7 +485,7 @@ namespace DALMELIO.Extension.MidaDor
                     if (((XmlElement)item).Name.Equals("Node"))
                     {
                         var temname = new DataModel(item).GetValue("Name").ToSafeString();
-                        XmlNode tileZ = trenderNode.SelectSingleNode("Node[@Name='" + temname + "']");
+                        XmlNode tileZ = tenderNode.SelectSingleNode("Node[@Name='" + temname + "']");
                         XmlNode tile = bidderNode.SelectSingleNode("Node[@Name='" + temname + "']");
                         if (tileZ == null)
                         {
