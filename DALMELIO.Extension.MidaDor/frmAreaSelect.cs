@@ -41,21 +41,21 @@ namespace DALMELIO.Extension.MidaDor
         private void pBtn_FJArea_Click(object sender, EventArgs e)
         {
             WorkPad.InterfaceParasOneBid.Area = "福建";
-            base.DialogResult = System.Windows.Forms.DialogResult.OK;
-            base.Close();
+            this.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.Close();
         }
 
         private void pBtn_PTArea_Click(object sender, EventArgs e)
         {
             WorkPad.InterfaceParasOneBid.Area = "平潭";
-            base.DialogResult = System.Windows.Forms.DialogResult.OK;
-            base.Close();
+            this.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.Close();
         }
 
         private void pBtn_Close_Click(object sender, EventArgs e)
         {
-            base.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            base.Close();
+            this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.Close();
         }
 
         protected override void Dispose(bool disposing)
@@ -70,7 +70,7 @@ namespace DALMELIO.Extension.MidaDor
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager componentResourceManager = new System.ComponentModel.ComponentResourceManager(typeof(frmAreaSelect));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmAreaSelect));
             this.imgs_PTArea = new System.Windows.Forms.ImageList(this.components);
             this.imgs_FJArea = new System.Windows.Forms.ImageList(this.components);
             this.label1 = new System.Windows.Forms.Label();
@@ -83,13 +83,13 @@ namespace DALMELIO.Extension.MidaDor
             this.pic_close = new PicButton();
             this.pBtn_PTArea = new PicButton();
             this.pBtn_FJArea = new PicButton();
-            base.SuspendLayout();
-            this.imgs_PTArea.ImageStream = (System.Windows.Forms.ImageListStreamer)componentResourceManager.GetObject("imgs_PTArea.ImageStream");
+            this.SuspendLayout();
+            this.imgs_PTArea.ImageStream = (System.Windows.Forms.ImageListStreamer)resources.GetObject("imgs_PTArea.ImageStream");
             this.imgs_PTArea.TransparentColor = System.Drawing.Color.Transparent;
             this.imgs_PTArea.Images.SetKeyName(0, "default.png");
             this.imgs_PTArea.Images.SetKeyName(1, "hover.png");
             this.imgs_PTArea.Images.SetKeyName(2, "click.png");
-            this.imgs_FJArea.ImageStream = (System.Windows.Forms.ImageListStreamer)componentResourceManager.GetObject("imgs_FJArea.ImageStream");
+            this.imgs_FJArea.ImageStream = (System.Windows.Forms.ImageListStreamer)resources.GetObject("imgs_FJArea.ImageStream");
             this.imgs_FJArea.TransparentColor = System.Drawing.Color.Transparent;
             this.imgs_FJArea.Images.SetKeyName(0, "default.png");
             this.imgs_FJArea.Images.SetKeyName(1, "hover.png");
@@ -106,14 +106,14 @@ namespace DALMELIO.Extension.MidaDor
             this.label1.Text = "请选择地区：";
             this.label1.TextAlign = System.Drawing.ContentAlignment.TopCenter;
             this.panel1.BackColor = System.Drawing.Color.White;
-            this.panel1.BackgroundImage = (System.Drawing.Image)componentResourceManager.GetObject("panel1.BackgroundImage");
+            this.panel1.BackgroundImage = (System.Drawing.Image)resources.GetObject("panel1.BackgroundImage");
             this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
             this.panel1.ForeColor = System.Drawing.Color.Black;
             this.panel1.Location = new System.Drawing.Point(1, 61);
             this.panel1.Name = "panel1";
             this.panel1.Size = new System.Drawing.Size(488, 3);
             this.panel1.TabIndex = 5;
-            this.imgs_Close.ImageStream = (System.Windows.Forms.ImageListStreamer)componentResourceManager.GetObject("imgs_Close.ImageStream");
+            this.imgs_Close.ImageStream = (System.Windows.Forms.ImageListStreamer)resources.GetObject("imgs_Close.ImageStream");
             this.imgs_Close.TransparentColor = System.Drawing.Color.Transparent;
             this.imgs_Close.Images.SetKeyName(0, "default.png");
             this.imgs_Close.Images.SetKeyName(1, "hover.png");
@@ -148,7 +148,7 @@ namespace DALMELIO.Extension.MidaDor
             this.panel5.TabIndex = 10;
             this.pic_close.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
             this.pic_close.BackColor = System.Drawing.Color.White;
-            this.pic_close.BackgroundImage = (System.Drawing.Image)componentResourceManager.GetObject("pic_close.BackgroundImage");
+            this.pic_close.BackgroundImage = (System.Drawing.Image)resources.GetObject("pic_close.BackgroundImage");
             this.pic_close.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
             this.pic_close.Cursor = System.Windows.Forms.Cursors.Hand;
             this.pic_close.ImageList = this.imgs_Close;
@@ -159,7 +159,7 @@ namespace DALMELIO.Extension.MidaDor
             this.pic_close.TabIndex = 6;
             this.pic_close.Click += new System.EventHandler(this.pBtn_Close_Click);
             this.pBtn_PTArea.BackColor = System.Drawing.Color.White;
-            this.pBtn_PTArea.BackgroundImage = (System.Drawing.Image)componentResourceManager.GetObject("pBtn_PTArea.BackgroundImage");
+            this.pBtn_PTArea.BackgroundImage = (System.Drawing.Image)resources.GetObject("pBtn_PTArea.BackgroundImage");
             this.pBtn_PTArea.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
             this.pBtn_PTArea.Cursor = System.Windows.Forms.Cursors.Hand;
             this.pBtn_PTArea.ImageList = this.imgs_PTArea;
@@ -170,7 +170,7 @@ namespace DALMELIO.Extension.MidaDor
             this.pBtn_PTArea.TabIndex = 2;
             this.pBtn_PTArea.Click += new System.EventHandler(this.pBtn_PTArea_Click);
             this.pBtn_FJArea.BackColor = System.Drawing.Color.White;
-            this.pBtn_FJArea.BackgroundImage = (System.Drawing.Image)componentResourceManager.GetObject("pBtn_FJArea.BackgroundImage");
+            this.pBtn_FJArea.BackgroundImage = (System.Drawing.Image)resources.GetObject("pBtn_FJArea.BackgroundImage");
             this.pBtn_FJArea.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
             this.pBtn_FJArea.Cursor = System.Windows.Forms.Cursors.Hand;
             this.pBtn_FJArea.ImageList = this.imgs_FJArea;
@@ -182,25 +182,25 @@ namespace DALMELIO.Extension.MidaDor
             this.pBtn_FJArea.Click += new System.EventHandler(this.pBtn_FJArea_Click);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.BackColor = System.Drawing.Color.White;
-            base.ClientSize = new System.Drawing.Size(490, 305);
-            base.Controls.Add(this.pic_close);
-            base.Controls.Add(this.panel1);
-            base.Controls.Add(this.label1);
-            base.Controls.Add(this.pBtn_PTArea);
-            base.Controls.Add(this.pBtn_FJArea);
-            base.Controls.Add(this.panel2);
-            base.Controls.Add(this.panel3);
-            base.Controls.Add(this.panel4);
-            base.Controls.Add(this.panel5);
+            this.ClientSize = new System.Drawing.Size(490, 305);
+            this.Controls.Add(this.pic_close);
+            this.Controls.Add(this.panel1);
+            this.Controls.Add(this.label1);
+            this.Controls.Add(this.pBtn_PTArea);
+            this.Controls.Add(this.pBtn_FJArea);
+            this.Controls.Add(this.panel2);
+            this.Controls.Add(this.panel3);
+            this.Controls.Add(this.panel4);
+            this.Controls.Add(this.panel5);
             this.ForeColor = System.Drawing.Color.White;
-            base.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            base.Name = "frmAreaSelect";
-            base.ShowInTaskbar = false;
-            base.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+            this.Name = "frmAreaSelect";
+            this.ShowInTaskbar = false;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "frmSelect";
-            base.TopMost = true;
-            base.ResumeLayout(false);
-            base.PerformLayout();
+            this.TopMost = true;
+            this.ResumeLayout(false);
+            this.PerformLayout();
         }
     }
 }
