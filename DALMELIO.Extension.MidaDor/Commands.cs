@@ -170,7 +170,7 @@ namespace DALMELIO.Extension.MidaDor
                                  return;
                              }
                              UserControl ru = new WorkPad.InterfaceParasOneBid(o, "标段招标");
-                             GEB7ServiceManager.WorkBenchService.ActiveWorkbenchPad =(ru);
+                             GEB7ServiceManager.WorkBenchService.ActiveWorkbenchPad = ru;
                              GEB7ServiceManager.WorkBenchService.Cache.Clear();
                              GEB7ServiceManager.WorkBenchService.Cache.Add("InterfaceParasOneBid", ru);
                          }

@@ -46,8 +46,7 @@ namespace DALMELIO.Extension.MidaDor.Util
             // A failed load throws with the loader's error text.
             if (hLib.Equals(IntPtr.Zero))
             {
-                string tt = GetSysErrMsg(errCode);
-                throw new DllNotFoundException(tt);
+                throw new DllNotFoundException(GetSysErrMsg(errCode));
             }
         }
 

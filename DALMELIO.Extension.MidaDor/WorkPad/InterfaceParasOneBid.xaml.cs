@@ -309,7 +309,7 @@ namespace DALMELIO.Extension.MidaDor.WorkPad
         {
             // The container comes from the selected index of the outer grid. It is null when the
             // row has no generated container, and the search then returns null.
-            DataGrid test = FindVisualChildByName<DataGrid>((DataGridRow)ParaInfos.ItemContainerGenerator.ContainerFromIndex(ParaInfos.SelectedIndex), "dgBidInfoList");
+            FindVisualChildByName<DataGrid>((DataGridRow)ParaInfos.ItemContainerGenerator.ContainerFromIndex(ParaInfos.SelectedIndex), "dgBidInfoList");
         }
         /// <summary>
         /// 获取报建信息
@@ -344,7 +344,7 @@ namespace DALMELIO.Extension.MidaDor.WorkPad
                         string[] arr = valueNode.Split(':');
                         string key = arr[0];
                         string propertyName = arr[1];
-                        bool required = arr[2] == "Required" ? true : false;
+                        bool required = arr[2] == "Required";
                         var val = "";
                         // Only BidName and BidCode are read from the chosen lot. Every other
                         // property name is read from the chosen project by reflection, so it must
@@ -409,7 +409,7 @@ namespace DALMELIO.Extension.MidaDor.WorkPad
         {
             // This runs on every text change as well as on the button click. Empty text or the
             // placeholder text binds the full list.
-            string searchTxt = txt_Search.Text.ToString().Trim();
+            string searchTxt = txt_Search.Text.Trim();
 
             if (!string.IsNullOrEmpty(searchTxt) && !searchTxt.Equals("请输入项目名称或项目编号"))
             {

@@ -33,7 +33,7 @@ namespace DALMELIO.Extension.MidaDor.WorkPad
 
             // Only the exact text "是" turns the group-number flag on; any other value, including
             // empty, turns it off.
-            model.标段组编号_Visible = jdxmInfo.GetValue("是否采用标段组") == "是" ? true : false;
+            model.标段组编号_Visible = jdxmInfo.GetValue("是否采用标段组") == "是";
 
 
             // Every Item child becomes one grid row; with no Item children the grid is simply

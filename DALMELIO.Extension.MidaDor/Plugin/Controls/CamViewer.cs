@@ -176,8 +176,7 @@ namespace DALMELIO.Extension.MidaDor.Plugin.Controls
 
         private bool SignFile(bool IsSignAllPages)
         {
-            var b = true;
-            return b;
+            return true;
         }
 
         /// <summary>

@@ -136,7 +136,7 @@ namespace DALMELIO.Extension.MidaDor.Plugin.Controls
                 // Sealing is allowed only on editable documents, for example readOnly = true
                 // disables button "10" or buttons "11;12".
                 EnableUserTools(!readOnly);
-                iStylePDF.ISPDocument _doc = axSPApplication1.Documents.Open(FilePath);
+                axSPApplication1.Documents.Open(FilePath);
                 m_Sig.ShowMarks = true;
                 return true;
             }
