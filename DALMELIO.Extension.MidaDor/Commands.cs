@@ -119,18 +119,18 @@ namespace DALMELIO.Extension.MidaDor
                              return;
                          }
                          string Area= WorkPad.InterfaceParasOneBid.Area;
-                         XmlNode userNodeNo = new DataModel("获取报建信息").Node.SelectSingleNode("URL");
+                         XmlNode urlNode = new DataModel("获取报建信息").Node.SelectSingleNode("URL");
                          if (Area == "福建")
                          {
-                             Url = userNodeNo.GetSafeAttributeValue("Value");
+                             Url = urlNode.GetSafeAttributeValue("Value");
                          }
                          else
                          {
-                             Url = userNodeNo.GetSafeAttributeValue("PTValue");
+                             Url = urlNode.GetSafeAttributeValue("PTValue");
                          }
-                         XmlNode userNodeNo2 = new DataModel("获取报建信息").Node.SelectSingleNode("Args");
-                         string Industry = userNodeNo2.GetSafeAttributeValue("Industry");
-                         string Profession = userNodeNo2.GetSafeAttributeValue("Profession");
+                         XmlNode argsNode = new DataModel("获取报建信息").Node.SelectSingleNode("Args");
+                         string Industry = argsNode.GetSafeAttributeValue("Industry");
+                         string Profession = argsNode.GetSafeAttributeValue("Profession");
                          if (Area != "福建")
                          {
                              DataModel dmSZ = new DataModel("设置");
@@ -139,8 +139,8 @@ namespace DALMELIO.Extension.MidaDor
                                  if (dmSZ.GetValue("专业").ToSafeString() == "勘察" || dmSZ.GetValue("专业").ToSafeString() == "建筑工程设计" || dmSZ.GetValue("专业").ToSafeString()== "市政工程设计" || dmSZ.GetValue("专业").ToSafeString() == "园林绿化")
                                  {
 
-                                     Industry = userNodeNo2.GetSafeAttributeValue("PTIndustry");
-                                     Profession = userNodeNo2.GetSafeAttributeValue("PTProfession");
+                                     Industry = argsNode.GetSafeAttributeValue("PTIndustry");
+                                     Profession = argsNode.GetSafeAttributeValue("PTProfession");
                                  }
                              }
                          }

@@ -62,7 +62,7 @@ namespace DALMELIO.Extension.MidaDor.Util
             string sout_file = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), "DALMELIO", "out_file.txt");
             try
             {
-                var get_ca_info = string.Empty;
+                var url = string.Empty;
 
                 JObject json_request = new JObject();
                 json_request.RemoveAll();
@@ -93,24 +93,24 @@ namespace DALMELIO.Extension.MidaDor.Util
 
                 var sJson = json_request.ToString();
                 byte[] Bytes = Encoding.Default.GetBytes(sJson);
-                get_ca_info = sca_agreement+"://" + Convert.ToBase64String(Bytes) + "/";
-                GEB7Logger.Info(get_ca_info);
+                url = sca_agreement+"://" + Convert.ToBase64String(Bytes) + "/";
+                GEB7Logger.Info(url);
 
                 //启动统一CA客户端
                 var hk = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.ClassesRoot, Microsoft.Win32.RegistryView.Registry32);
                 var ext = hk.OpenSubKey(sca_agreement, false);
                 if (ext != null)
                 {
-                    var urlkey = ext.GetValue("URL Protocol").ToSafeString();
-                    if (urlkey.Equals(""))
+                    var fileName = ext.GetValue("URL Protocol").ToSafeString();
+                    if (fileName.Equals(""))
                     {
-                        urlkey = ext.OpenSubKey("shell").OpenSubKey("open").OpenSubKey("command").GetValue("").ToSafeString();
-                        urlkey = urlkey.Replace("\"", "");
-                        urlkey = urlkey.Substring(0, urlkey.LastIndexOf(" "));
+                        fileName = ext.OpenSubKey("shell").OpenSubKey("open").OpenSubKey("command").GetValue("").ToSafeString();
+                        fileName = fileName.Replace("\"", "");
+                        fileName = fileName.Substring(0, fileName.LastIndexOf(" "));
                     }
 
-                    GEB7Logger.Info("OpenExe:" + urlkey);
-                    Shell32.ShellExecute(IntPtr.Zero, "open", urlkey, get_ca_info, null, Shell32.ShowWindowCommands.Normal);
+                    GEB7Logger.Info("OpenExe:" + fileName);
+                    Shell32.ShellExecute(IntPtr.Zero, "open", fileName, url, null, Shell32.ShowWindowCommands.Normal);
                 }
 
                 for (int i = 0; !File.Exists(sout_param_file) && i < 100; i++)
@@ -181,7 +181,7 @@ namespace DALMELIO.Extension.MidaDor.Util
         {
             try
             {
-                var get_ca_info = string.Empty;
+                var url = string.Empty;
                 JObject json_request = new JObject();
                 json_request.RemoveAll();
                 json_request.Add("operation", "unenvelope_file");
@@ -208,24 +208,24 @@ namespace DALMELIO.Extension.MidaDor.Util
 
                 var sJson = json_request.ToString();
                 byte[] Bytes = Encoding.Default.GetBytes(sJson);
-                get_ca_info = sca_agreement+"://" + Convert.ToBase64String(Bytes) + "/";
-                GEB7Logger.Info(get_ca_info);
+                url = sca_agreement+"://" + Convert.ToBase64String(Bytes) + "/";
+                GEB7Logger.Info(url);
 
                 //启动解密程序
                 var hk = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.ClassesRoot, Microsoft.Win32.RegistryView.Registry32);
                 var ext = hk.OpenSubKey(sca_agreement, false);
                 if (ext != null)
                 {
-                    var urlkey = ext.GetValue("URL Protocol").ToSafeString();
-                    if (urlkey.Equals(""))
+                    var fileName = ext.GetValue("URL Protocol").ToSafeString();
+                    if (fileName.Equals(""))
                     {
-                        urlkey = ext.OpenSubKey("shell").OpenSubKey("open").OpenSubKey("command").GetValue("").ToSafeString();
-                        urlkey = urlkey.Replace("\"", "");
-                        urlkey = urlkey.Substring(0, urlkey.LastIndexOf(" "));
+                        fileName = ext.OpenSubKey("shell").OpenSubKey("open").OpenSubKey("command").GetValue("").ToSafeString();
+                        fileName = fileName.Replace("\"", "");
+                        fileName = fileName.Substring(0, fileName.LastIndexOf(" "));
                     }
 
-                    GEB7Logger.Info("OpenExe:" + urlkey);
-                    Shell32.ShellExecute(IntPtr.Zero, "open", urlkey, get_ca_info, null, Shell32.ShowWindowCommands.Normal);
+                    GEB7Logger.Info("OpenExe:" + fileName);
+                    Shell32.ShellExecute(IntPtr.Zero, "open", fileName, url, null, Shell32.ShowWindowCommands.Normal);
                 }
 
                 bool b_Ret = true;
@@ -370,14 +370,14 @@ namespace DALMELIO.Extension.MidaDor.Util
                 var ext = hk.OpenSubKey("FJGGFWSIGNUU", false);
                 if (ext != null)
                 {
-                    var urlkey = ext.GetValue("URL Protocol").ToSafeString();
-                    if (urlkey.Equals(""))
+                    var fileName = ext.GetValue("URL Protocol").ToSafeString();
+                    if (fileName.Equals(""))
                     {
-                        urlkey = ext.OpenSubKey("shell").OpenSubKey("open").OpenSubKey("command").GetValue("").ToSafeString();
-                        urlkey = urlkey.Replace("\"", "");
-                        urlkey = urlkey.Substring(0, urlkey.LastIndexOf(" "));
+                        fileName = ext.OpenSubKey("shell").OpenSubKey("open").OpenSubKey("command").GetValue("").ToSafeString();
+                        fileName = fileName.Replace("\"", "");
+                        fileName = fileName.Substring(0, fileName.LastIndexOf(" "));
                     }
-                    Shell32.ShellExecute(IntPtr.Zero, "open", urlkey, get_ca_info, null, Shell32.ShowWindowCommands.Normal);
+                    Shell32.ShellExecute(IntPtr.Zero, "open", fileName, get_ca_info, null, Shell32.ShowWindowCommands.Normal);
                 }
 
                 for (int i = 0; !File.Exists(sout_param_file) && i < 10; i++)

@@ -51,11 +51,11 @@ namespace DALMELIO.Extension.MidaDor.Util
                 if (retFlag)
                 {                    
                     //获取证书
-                    StringBuilder Sign = new StringBuilder();
-                    bool flag2 = DLL.GetCertInfoByType(certRetBase64Str.ToString(), 2, Sign);//获取证书序列号
+                    StringBuilder certInfo = new StringBuilder();
+                    bool flag2 = DLL.GetCertInfoByType(certRetBase64Str.ToString(), 2, certInfo);//获取证书序列号
                     if (flag2)
                     {
-                        return Sign.ToString();
+                        return certInfo.ToString();
                     }
                     return string.Empty;
                 }
@@ -159,9 +159,9 @@ namespace DALMELIO.Extension.MidaDor.Util
         public static bool VerifySign(string file, string key)
         {
             string md5Base64 = DALMELIO.Core.Util.FileHelper.GetMD5HashFromFile(file,false);              
-            StringBuilder base64type = new StringBuilder(md5Base64);
-            StringBuilder Cert = new StringBuilder(key);
-            bool verificationFlag = DLL.VerifySignedData(locate, base64type, Cert);
+            StringBuilder plaintext = new StringBuilder(md5Base64);
+            StringBuilder signedData = new StringBuilder(key);
+            bool verificationFlag = DLL.VerifySignedData(locate, plaintext, signedData);
             if (verificationFlag)//验签
             {
                 return true;
@@ -172,14 +172,14 @@ namespace DALMELIO.Extension.MidaDor.Util
             }
         }
         //ZBRPublicKey  暂无格式要求   一般客户自定义  
-        public static bool VerifySign(string file,string hashcode, string ZBRPublicKey)
+        public static bool VerifySign(string file,string sign, string ZBRPublicKey)
         {
             try
             {
-                var base64type = DALMELIO.Core.Util.FileHelper.GetMD5HashFromFile(file,false);
+                var md5Base64 = DALMELIO.Core.Util.FileHelper.GetMD5HashFromFile(file,false);
 
-                StringBuilder plaintext = new StringBuilder(base64type);//文件哈希
-                StringBuilder signedData = new StringBuilder(hashcode);//签名信息
+                StringBuilder plaintext = new StringBuilder(md5Base64);//文件哈希
+                StringBuilder signedData = new StringBuilder(sign);//签名信息
                 bool verificationFlag = DLL.VerifySignedData(locate, plaintext, signedData);
                 if (verificationFlag)//验签
                 {
@@ -212,11 +212,10 @@ namespace DALMELIO.Extension.MidaDor.Util
                 }
                 hashcode = DALMELIO.Core.Util.FileHelper.GetMD5HashFromFile(file,false);
 
-                string signMsg = string.Empty;
-                StringBuilder ss = new StringBuilder(hashcode);
+                StringBuilder plaintext = new StringBuilder(hashcode);
 
                 StringBuilder signRetMsg = new StringBuilder(1024);
-                bool flagStr = DLL.SignData(locate, ss, signRetMsg);
+                bool flagStr = DLL.SignData(locate, plaintext, signRetMsg);
                 if (flagStr)
                 {
                     return signRetMsg.ToString();
@@ -245,12 +244,12 @@ namespace DALMELIO.Extension.MidaDor.Util
                 if (retFlag)
                 {
                     //获取证书
-                    StringBuilder Sign = new StringBuilder();
+                    StringBuilder certInfo = new StringBuilder();
 
-                    bool flag2 = DLL.GetCertInfoByType(certRetBase64Str.ToString(), 23, Sign);//获取设备供应商
+                    bool flag2 = DLL.GetCertInfoByType(certRetBase64Str.ToString(), 23, certInfo);//获取设备供应商
                     if (flag2)
                     {
-                        return Sign.ToString();
+                        return certInfo.ToString();
                     }
                     return string.Empty;
                 }
@@ -275,13 +274,13 @@ namespace DALMELIO.Extension.MidaDor.Util
                 if (retFlag)
                 {
                     //获取证书
-                    StringBuilder Sign = new StringBuilder();
+                    StringBuilder certInfo = new StringBuilder();
 
-                    bool flag2 = DLL.GetCertInfoByType(certRetBase64Str.ToString(), 2, Sign);
+                    bool flag2 = DLL.GetCertInfoByType(certRetBase64Str.ToString(), 2, certInfo);
 
                     if (flag2)
                     {
-                        return Sign.ToString();
+                        return certInfo.ToString();
                     }
                     return string.Empty;
                 }

@@ -389,11 +389,11 @@ namespace DALMELIO.Extension.MidaDor.Plugin.Controls
             finally
             {
                 if (File.Exists(sNewSrcPDF)) File.Delete(sNewSrcPDF);
-                var sNewSrcXML = sNewSrcPDF + ".pdf";
-                if (File.Exists(sNewSrcXML)) File.Delete(sNewSrcXML);
+                var sOutFile = sNewSrcPDF + ".pdf";
+                if (File.Exists(sOutFile)) File.Delete(sOutFile);
                 if (File.Exists(sOutTxtFile)) File.Delete(sOutTxtFile);
-                sNewSrcXML = Path.Combine(tempFolder, guid + ".edc");
-                if (File.Exists(sNewSrcXML)) File.Delete(sNewSrcXML);
+                sOutFile = Path.Combine(tempFolder, guid + ".edc");
+                if (File.Exists(sOutFile)) File.Delete(sOutFile);
             }
         }
     }
